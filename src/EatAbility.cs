@@ -1,0 +1,157 @@
+using System;
+using UnityEngine;
+
+[Prefix("Способность есть")]
+[RequiredAbility(typeof(Satiety),typeof(Health))]
+[UsesAnimation("eat","",UsesAnimationAttribute.MoveType.All)]// also crawling and dive
+public class EatAbility:ActiveAbility,IItemChecker {
+    public Action<Food> StartEating;
+    public Action<Food> EndEating;
+    public Action<Food> AteFood;
+
+    [Header("Eat")]
+    public PlayerTriggerCollider trigger;
+    public Food currentFood;
+    public float eatTime=3.5f;
+
+    Health health;
+    Satiety satiety;
+    Venom venom;
+    GrabAbility grabAbility;
+
+    public override void AbilityStart() {
+        base.AbilityStart();
+        health=GetAbility<Health>();
+        satiety=GetAbility<Satiety>();
+        venom=GetAbility<Venom>();
+
+        grabAbility=GetAbility<GrabAbility>();
+
+        trigger.AddItemChecker(this);
+    }
+
+    public override void Act() {
+        if (activators.Count>0) {
+            if (currentFood==null) {
+
+                // Starts on the most recently added food if none is chosen yet.
+                currentFood=activators.LastItem() as Food;
+            }
+            // Keeps the food from expiring while it is being eaten.
+            DestroyManager.RefreshTimer(currentFood.gameObject);
+
+            if (StartEating!=null)
+                StartEating(currentFood);
+
+            UIController.Instance.ResetProgressBar(buttonSprite,currentFood.progress);
+
+            PlayLoopedSounds();
+        }
+    }
+
+    protected override void Update() {
+        base.Update();
+        if (activators.Count>0 && currentFood!=null) {
+            PlayLoopedSounds();
+
+            animal.animators.ForEach((animator) => {
+                animator.SetBool("eating",true);
+            });
+
+            float eaten=0;
+            // Eat is given the fraction for this frame: with eatTime 3.5, that is 1/3.5 of the
+            // food per second, so a full food takes about 3.5 s.
+            eaten=currentFood.Eat(this,1/eatTime*Time.deltaTime);
+            if (eaten>0) {
+                UIController.Instance.ShowProgress(buttonSprite,currentFood.progress);
+
+                if (health!=null) {
+                    // percentRestore treats the restore value as a fraction of maxValue; otherwise
+                    // it is an absolute amount.
+                    health.Value+=!currentFood.percentRestore
+                                  ? eaten*currentFood.healthRestore
+                                  : eaten*currentFood.healthRestore*health.maxValue;
+                }
+                if (satiety!=null) {
+                    satiety.Value+=!currentFood.percentRestore
+                                   ? eaten*currentFood.satietyRestore
+                                   : eaten*currentFood.satietyRestore*satiety.maxValue;
+                }
+                if (venom!=null) {
+                    // Venom uses the food's healthRestore value, not a separate venom value.
+                    venom.Value+=!currentFood.percentRestore
+                                 ? eaten*currentFood.healthRestore
+                                 : eaten*currentFood.healthRestore*venom.maxValue;
+                }
+            }
+        }
+        else {
+            animal.animators.ForEach((animator) => {
+                animator.SetBool("eating",false);
+            });
+
+            StopSounds();
+        }
+    }
+
+    public void Ate(Food food) {
+        AnalyticsPack.Analytics.Instance.events.animal.Action(8); // ate food
+
+        animal.animators.ForEach((animator) => {
+            animator.SetBool("eating",false);
+        });
+
+        if (AteFood!=null) {
+            AteFood(food);
+        }
+    }
+
+    void OnDestroyFood(Food food) {
+        UncheckItem(food.gameObject);
+        if (grabAbility!=null) {
+            grabAbility.UpdateSprite();
+        }
+    }
+
+    public void CheckItem(GameObject item) {
+        var food=Food.Check(item);
+        if (food!=null) {
+            var otherAnimal=item.GetComponent<Animal>();
+            if (otherAnimal!=null) {
+                var health=otherAnimal.GetAbility<Health>();
+                // A living animal, or one on the same side, is skipped unless its side is Food;
+                // dead enemies can be eaten.
+                if (health!=null && health.Value>0 || otherAnimal.side==animal.side) {
+                    if (otherAnimal.side!=Animal.Side.Food) {
+                        return; // may eat other animals, if they are dead, or enemy
+                    }
+                }
+            }
+            AddActivator(food);
+            // Unsubscribed in UncheckItem, so the food must pass through it before being checked
+            // again.
+            food.Destroyed+=OnDestroyFood;
+        }
+    }
+
+    public void UncheckItem(GameObject item) {
+        var food=item.GetComponent<Food>();
+
+        if (food!=null) {
+            food.Destroyed-=OnDestroyFood;
+
+            // Food held in the mouth and not yet fully eaten stays an activator after leaving the
+            // trigger.
+            if (grabAbility!=null && grabAbility.foodInMouth==food && food.progress<1) {
+                return;
+            }
+
+            // EndEating fires only when the food being eaten is removed.
+            if (RemoveActivator(food) && food==currentFood) {
+                if (EndEating!=null)
+                    EndEating(currentFood);
+                currentFood=null;
+            }
+        }
+    }
+}

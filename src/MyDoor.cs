@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Swings open when something enters its trigger. While fully open and empty, it closes openTime
+/// seconds after the last object leaves.
+/// </summary>
+public class MyDoor : MonoBehaviour
+{
+
+    float time;
+    private float openProgress;
+    private Quaternion originRotation;
+    private Quaternion targetRotation;
+    public float openSpeed = 0.1f;
+    public float openAngle = 90f;
+    public float openTime = 3f;
+    public int direction = 1;
+    private Vector3 rotationVector = Vector3.up;
+    private Coroutine coroutine;
+    private List<GameObject> objectsList = new List<GameObject>();
+    private bool isNowOpened;
+    private bool isNowClosed;
+
+    private void Start()
+    {
+        originRotation = transform.rotation;
+        // The target adds direction × openAngle degrees around Y; direction -1 swings the other
+        // way.
+        targetRotation = Quaternion.Euler(transform.localEulerAngles + direction * rotationVector * openAngle);
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        if (!objectsList.Contains(other.gameObject))
+        {
+            objectsList.Add(other.gameObject);
+        }
+        // Opening starts only from fully closed, so an entry while closing does not reverse the
+        // swing.
+        if (openProgress <= 0f)
+        {
+            isNowOpened = true;
+        }
+
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        objectsList.Remove(other.gameObject);
+    }
+
+    private void Update()
+    {
+        if (isNowOpened)
+        {
+            // openSpeed is the seconds for a full swing; 0.1 reaches fully open in 0.1 s.
+            openProgress += Time.deltaTime / openSpeed;
+            if (openProgress >= 1f)
+            {
+                isNowOpened = false;
+                time = openTime;
+            }
+        }
+        else if (isNowClosed)
+        {
+            openProgress -= Time.deltaTime / openSpeed;
+            if (openProgress <= 0f)
+            {
+                isNowClosed = false;
+            }
+        }
+        // Slerp clamps t to 0–1, so overshooting progress never rotates past either end.
+        this.transform.localRotation = Quaternion.Slerp(originRotation, targetRotation, openProgress);
+
+
+
+        // The close countdown runs only while fully open with nobody inside. Re-entry pauses the
+        // timer without resetting it.
+        if (openProgress >= 1f && objectsList.Count <= 0)
+        {
+            time -= Time.deltaTime;
+            if (time <= 0f)
+            {
+                isNowClosed = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class RandomChildEnabler : MonoBehaviour
+{
+    private void Start()
+    {
+        // Random.Range with ints excludes the max, so exactly one child stays active; with no
+        // children the loop does nothing.
+        int indexAll = Random.Range(0, transform.childCount);
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            transform.GetChild(i).gameObject.SetActive(i == indexAll);
+        }
+    }
+}

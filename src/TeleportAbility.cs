@@ -1,0 +1,50 @@
+using UnityEngine;
+
+public class TeleportAbility:PassiveAbility {
+    [Header("Teleport")]
+    public float maxDistance=10;
+    public float teleportAccuracy=1;
+    public Vector3 offset;
+    [Header("teleports ally to player")]
+    [ReadOnly] public Transform target;
+
+
+    private AllyAbility allyAbility;
+    private PathFindAbility findAbility;
+
+    public override void AbilityStart() {
+        base.AbilityStart();
+        allyAbility=GetAbility<AllyAbility>();
+        findAbility=GetAbility<PathFindAbility>();
+    }
+
+    public override void Act() {
+        base.Act();
+        if (allyAbility!=null && allyAbility.isAlly) {
+            if (!target) target=Player.Instance.animalTransform;
+            // Only the distance matters here; the ally is not moved while within maxDistance of
+            // the target.
+            var dist=animal.transform.position-target.position;
+            if (dist.magnitude>maxDistance) {
+                var z=target.position;
+                // A random horizontal direction scaled by teleportAccuracy, so the ally lands on a
+                // ring around the target rather than on top of it.
+                z+=Random.insideUnitSphere.XZ().normalized*teleportAccuracy;
+                z+=offset;
+                // Raise the ray origin one unit so the downward cast starts above the ground it
+                // should hit.
+                z+=Vector3.up; // +Y
+                var ray=new Ray(z,Vector3.down); // направленный вниз
+                RaycastHit hit;
+                // If nothing is below the spot, the ally stays where it is and no path target is
+                // set.
+                if (Physics.Raycast(ray,out hit)) {
+                    animal.transform.position=hit.point;
+                    if (findAbility!=null) {
+                        findAbility.SetTarget(this,target);
+                    }
+                }
+            }
+        }
+    }
+}

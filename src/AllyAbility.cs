@@ -46,7 +46,7 @@ public class AllyAbility : PassiveAbility, IItemChecker {
     /// SetAlly.
     /// </summary>
     private void OnDeath(Health health, string source) {
-        if (ally == Player.Instance && Managers.GameManager.Instance.IsAngryAnimal) {
+        if (ally == Player.Instance && GameManager.Instance.IsAngryAnimal) {
             var sizeOfPackAbility = ally.GetAbility<SizeOfPackAbility>();
             if (sizeOfPackAbility != null) {
                 sizeOfPackAbility.spawned--;
@@ -160,7 +160,7 @@ public class AllyAbility : PassiveAbility, IItemChecker {
         animal.side = Animal.Side.Ally;
         pathFindAbility.SetTarget(this, ally.transform);
         triggerCollider.AddItemChecker(this);
-        if (this.ally == Player.Instance && Managers.GameManager.Instance.IsAngryAnimal) {
+        if (this.ally == Player.Instance && GameManager.Instance.IsAngryAnimal) {
             RecordsCounter.Instance.allies++;
             RecordsCounter.Instance.spawnedAnimals++;
         }

@@ -93,7 +93,7 @@ public class AttackAbility : ActiveAbility {
             if (otherAnimal != null && animal.animalsToAttack.Contains(otherAnimal.side)) {
                 var otherHealth = otherAnimal.GetAbility<Health> ();
                 if (otherHealth != null) {
-                    var killed = otherHealth.ApplyDamage (this, "attacked by " + animal.name, damage * damageMultiplier);
+                    var killed = otherHealth.ApplyDamage (this, "attacked by " + animal.name, damage * damageMultiplier, true);
                     if (Attacked != null) {
                         Attacked (this, otherHealth);
                     }

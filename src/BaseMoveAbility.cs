@@ -1,5 +1,5 @@
 using AnalyticsPack;
-using GamePrefabs;
+using static GamePrefabs;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

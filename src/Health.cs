@@ -210,7 +210,7 @@ public class Health : StatAbility
             AnalyticsPack.Analytics.Instance.events.animal.Action(EventAnimal.ActionType.death);
 
             // Player death ends the game through the GameManager.
-            fXoDm9202VIE8131cXent1659aFunttG.GameManager.Instance.Lose();
+            GameManager.Instance.Lose();
         }
         else
         {

@@ -1,5 +1,5 @@
 using AnalyticsPack;
-using GamePrefabs;
+using static GamePrefabs;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -30,7 +30,7 @@ public class MissionManager : MonoBehaviour
 
     void Start()
     {
-        if (GameCore.GameManager.Instance.IsAngryAnimal)
+        if (GameManager.Instance.IsAngryAnimal)
         {
             gameObject.SetActive(false);
             return;

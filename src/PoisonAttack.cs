@@ -129,7 +129,7 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
             {
                 // Damage is scaled by frame time, so 5 per second deals about 5 a second whatever
                 // the frame rate.
-                poisonedHealths[i].health.ApplyDamage(this, "Poisoned", damagePerSecond * Time.deltaTime);
+                poisonedHealths[i].health.ApplyDamage(this, "Poisoned", damagePerSecond * Time.deltaTime, false);
             }
         }
     }

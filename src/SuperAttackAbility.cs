@@ -116,7 +116,7 @@ public class SuperAttackAbility : ActiveAbility
 					// Attacked fires before the damage for every enemy with Health. Kill fires
 					// only when ApplyDamage reports true. Damage is 100 + bonus*level, so with the
 					// default bonus of 0 the level has no effect.
-					if(h.ApplyDamage<SuperAttackAbility>(this, "super attack from " + animal.name, damage + perLevelDamageBonus*level, true, true)) // нанесение мощного урона
+					if(h.ApplyDamage(this, "super attack from " + animal.name, damage + perLevelDamageBonus*level, true, true)) // нанесение мощного урона
 					{
 						if(Kill != null)
 							Kill(a);

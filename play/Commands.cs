@@ -1,0 +1,61 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>One typed line is one touch: click NAME, slide NAME VALUE, stick X Z, wait SECONDS, screen, quit.</summary>
+public static class Commands
+{
+    static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    static T Find<T>(string name) where T : Component =>
+        UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.name == name);
+
+    public static bool Run(string line, TextWriter output)
+    {
+        var w = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0) return true;
+        switch (w[0])
+        {
+            case "quit": return false;
+            case "wait": EngineHost.RunSeconds(F(w[1])); break;
+            case "click":
+                var b = Find<Button>(w[1]);
+                if (b == null) output.WriteLine("no button " + w[1] + " on the screen");
+                else if (!b.interactable) output.WriteLine(w[1] + " is not interactable");
+                else b.onClick.Invoke();
+                break;
+            case "slide":
+                var s = Find<Slider>(w[1]);
+                if (s == null) output.WriteLine("no slider " + w[1] + " on the screen");
+                else s.value = F(w[2]);
+                break;
+            case "stick":
+                var x = F(w[1]); var z = F(w[2]);
+                ControlsPanel.Instance.active = x != 0 || z != 0;
+                // The stick is a 2D pad: its forward axis is the vector's y, as the move abilities read it.
+                ControlsPanel.Instance.currentVector = new Vector3(x, z, 0);
+                break;
+            case "screen": Screen(output); break;
+            default: output.WriteLine("unknown: " + w[0]); break;
+        }
+        return true;
+    }
+
+    static void Screen(TextWriter o)
+    {
+        var canvas = UIController.Instance;
+        if (canvas == null) { o.WriteLine("(no canvas yet)"); return; }
+        foreach (var t in canvas.GetComponentsInChildren<Text>()) o.WriteLine("text  " + t.name + ": " + t.text);
+        foreach (var i in canvas.GetComponentsInChildren<Image>())
+            o.WriteLine("image " + i.name + (i.GetComponent<Button>() is Button b ? (b.interactable ? " [button]" : " [button, off]") : "") + " fill " + i.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+        // The world in view: every animal within 30 m of the player and how it fares.
+        foreach (var a in UnityEngine.Object.FindObjectsOfType<Animal>())
+            if (Player.Instance != null && a != Player.Instance && Vector3.Distance(a.transform.position, Player.Instance.transform.position) < 30)
+                o.WriteLine("animal " + a.name + " (" + a.side + ") at " + a.transform.position + (a.GetAbility<Health>() is Health h ? " health " + h.Value.ToString("0.#", CultureInfo.InvariantCulture) + "/" + h.maxValue : ""));
+        if (Player.Instance != null)
+            o.WriteLine("player at " + Player.Instance.transform.position + " facing " + Player.Instance.transform.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture));
+    }
+}

@@ -1,0 +1,1 @@
+public enum FoodType { None, Spetial, Uneatable }

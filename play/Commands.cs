@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>One typed line is one touch: click NAME, slide NAME VALUE, stick X Z, wait SECONDS, screen, quit.</summary>
+/// <summary>One typed line is one touch: click NAME, slide NAME VALUE, stick X Z (move), look X Y (camera), wait SECONDS, screen, show NAME, quit.</summary>
 public static class Commands
 {
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -32,16 +32,25 @@ public static class Commands
                 if (s == null) output.WriteLine("no slider " + w[1] + " on the screen");
                 else s.value = F(w[2]);
                 break;
-            case "stick":
-                var x = F(w[1]); var z = F(w[2]);
-                ControlsPanel.Instance.active = x != 0 || z != 0;
-                // The stick is a 2D pad: its forward axis is the vector's y, as the move abilities read it.
-                ControlsPanel.Instance.currentVector = new Vector3(x, z, 0);
+            case "stick": Player.Instance.stick = new Vector2(F(w[1]), F(w[2])); break;
+            case "look":
+                var x = F(w[1]); var y = F(w[2]);
+                ControlsPanel.Instance.active = x != 0 || y != 0;
+                ControlsPanel.Instance.currentVector = new Vector3(x, y, 0);
                 break;
             case "screen": Screen(output); break;
+            case "show": Show(w[1], output); break;
             default: output.WriteLine("unknown: " + w[0]); break;
         }
         return true;
+    }
+
+    /// <summary>What the eye sees of each object of that name in the world: place, turn, material, which children are on.</summary>
+    static void Show(string name, TextWriter o)
+    {
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name))
+            o.WriteLine("object " + name + " at " + t.position + " turned " + t.eulerAngles + (t.GetComponent<Renderer>() is Renderer r && r.sharedMaterial != null ? " material " + r.sharedMaterial.name + " shader " + r.sharedMaterial.shader?.name : "")
+                + " children " + string.Join(", ", Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i)).Select(c => c.name + (c.gameObject.activeSelf ? "" : " (off)") + " at " + c.position)));
     }
 
     static void Screen(TextWriter o)

@@ -73,6 +73,7 @@ public class AdsControl : MonoBehaviour
 
         var health = Player.Instance.GetAbility<Health>();
         health.Damaged += OnPlayerDamaged;
+        health.Death += OnPlayerDeath;
     }
 
     private void OnPlayerDeath(Health health, string source)

@@ -177,7 +177,7 @@ public class AgeAbility : CustomizeAbillity {
         if (selected >= totalObjects) {
             selected = 0;
         }
-        base.Set ();
+        Set ();
         if (playerAbility) {
             Mission.Progress(TaskType.GrowUp, 1);
         }

@@ -61,7 +61,7 @@ public class AgressiveAbility : PassiveAbility, IItemChecker {
             if (ability != null) {
                 pathFinder.SetTarget (this, ability.animal.animalTransform);
 
-                var otherAnimal = ability.GetComponent<Animal>();
+                var otherAnimal = ability.animal;
                 if (otherAnimal != null && this.animal.animalsToAttack.Contains(otherAnimal.side) && !otherAnimals.Contains(otherAnimal)) {
                     var otherHealth = otherAnimal.GetAbility<Health>();
                     if (otherHealth != null && otherHealth.Value > 0) {

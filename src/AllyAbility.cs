@@ -53,7 +53,6 @@ public class AllyAbility : PassiveAbility, IItemChecker {
             }
         }
         if (ally != null) {
-            // Unsubscribes so a later SetAlly's subscription doesn't fire this twice.
             health.Death -= OnDeath;
             ally.GetAbility<GetAllysAbility>().allies.Remove(this);
         }
@@ -147,7 +146,7 @@ public class AllyAbility : PassiveAbility, IItemChecker {
 
     public void SetAlly (Animal animal) {
         // Detached from bot management before taking on ally behaviour.
-        BotManager.Instance.RemoveBot(animal as Bot);
+        BotManager.Instance.RemoveBot(this.animal as Bot);
         if (pathFindAbility != null) {
             pathFindAbility.SetTagAvailability("home", true);
         }
@@ -156,8 +155,7 @@ public class AllyAbility : PassiveAbility, IItemChecker {
         }
         this.isAlly = true;
         this.ally = animal;
-        // Sets the side on the leader passed in, not on this ally's animal.
-        animal.side = Animal.Side.Ally;
+        this.animal.side = Animal.Side.Ally;
         pathFindAbility.SetTarget(this, ally.transform);
         triggerCollider.AddItemChecker(this);
         if (this.ally == Player.Instance && GameManager.Instance.IsAngryAnimal) {
@@ -167,8 +165,6 @@ public class AllyAbility : PassiveAbility, IItemChecker {
         if (BecameAlly != null) {
             BecameAlly(this);
         }
-        // Added on top of the AbilityAwake subscription; OnDeath can run twice per death.
-        health.Death += OnDeath;
     }
 
     public void DeleteAlly (Animal.Side newSide) {

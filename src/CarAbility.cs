@@ -129,7 +129,7 @@ public class CarAbility : PassiveAbility
             }
             moveAbility.enabled = false; // Остановка машины
             // The stopped car stays in the scene for 60 seconds before removal.
-            DestroyManager.Destroy(gameObject, 60.0f, false); // Уничтожаем машину
+            DestroyManager.Destroy(this.animal.gameObject, 60.0f, false); // Уничтожаем машину
         }
     }
 

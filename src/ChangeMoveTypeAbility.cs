@@ -34,6 +34,14 @@ public class ChangeMoveTypeAbility : PassiveAbility
         moves = GetAbilities<BaseMoveAbility>();
     }
 
+    public override void AbilityStart()
+    {
+        base.AbilityStart();
+        // The start move alone is on from the first frame; nothing is reported for it.
+        if (startMove != null)
+            ChangeMoveType(startMove, true);
+    }
+
     public override void Act()
     {
         base.Act();

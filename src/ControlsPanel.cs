@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The on-screen stick that turns the camera: active while it is held, currentVector is the drag
-/// this frame (x turns, y tilts). The input side (touch or the host) writes both fields.
+/// The on-screen stick that turns the camera (the move stick is Player.stick): active while it is
+/// held, currentVector is the drag this frame (x turns, y tilts). The input side writes both fields.
 /// </summary>
 public class ControlsPanel : MonoBehaviour
 {

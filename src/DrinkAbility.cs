@@ -40,6 +40,7 @@ public class DrinkAbility:ActiveAbility,IItemChecker {
         // drinking works.
         var ray=new Ray(transform.position,Vector3.down);
         raycasted=Physics.Raycast(ray,raycastDistance,raycastLayerMask,QueryTriggerInteraction.Collide);
+        UpdateState();
     }
 
     protected override void CheckState() {

@@ -59,8 +59,8 @@ public class FlyAbility : BaseMoveAbility, IItemChecker
 	}
 
 	/// <summary>
-	/// Fallback order picks the ability to switch to on landing or entering water: swim, then surf,
-	/// then move, then wall move.
+	/// Fallback order picks the ability to switch to on entering water (or landing with no walk): swim,
+	/// then surf, then move, then wall move.
 	/// </summary>
 	void GetOnEnterWaterMove()
 	{
@@ -245,8 +245,8 @@ public class FlyAbility : BaseMoveAbility, IItemChecker
 			if (landing)
 			{
 				// Requires a ChangeMoveTypeAbility on the animal; changeMoveType is null
-				// otherwise.
-				changeMoveType.ChangeMoveType(onEnterWaterMove);
+				// otherwise. Ground takes the walk when there is one (water's own move takes over on water).
+				changeMoveType.ChangeMoveType(GetAbility<MoveAbility>() ?? onEnterWaterMove);
 				landing = false;
 			}
 			else CheckLandButtons();
@@ -292,6 +292,13 @@ public class FlyAbility : BaseMoveAbility, IItemChecker
 	public void Land()
 	{
 		landing = true;
+		// The land button shows only while the trigger already holds ground, which will not enter it again: land on it now.
+		if (grounds.Count > 0)
+		{
+			var ground = grounds[0];
+			grounds.RemoveAt(0);
+			CheckItem(ground);
+		}
 	}
 
 	/// <summary>

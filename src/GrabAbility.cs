@@ -218,11 +218,11 @@ public class GrabAbility : ActiveAbility, IItemChecker
 		foodBag.tag = "food";
 		if (playerAbility)
 			buttonImage.sprite = releaseSprite;
-		Destroy(bagingFoot);
+		Destroy(bagingFoot.gameObject);
 		bagingFoot.transform.position = new Vector3(999, 999, 999);
 		triggerCollider.OnTriggerEnter(bagFood.GetComponent<Collider>());
 
-		// foodInMouth still holds the original, so Act takes the release branch here.
+		foodInMouth = null;
 		Act();
 		Player.Instance.GetAbility<BaseMoveAbility>().RemoveDeactivator(this);
 	}

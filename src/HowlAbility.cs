@@ -19,6 +19,7 @@ public class HowlAbility : ActiveAbility
         base.AbilityStart();
         endurance = GetAbility<Endurance>();
         move = GetAbility<MoveAbility>();
+        AddActivator(this);
     }
 
     public override void Act()

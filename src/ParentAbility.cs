@@ -42,6 +42,7 @@ public class ParentAbility : Ability {
         for (int i = 0; i < childsCount; i++)
         {
             ChildAbility child = SpawnChild();
+            childs.Add(child);
             // Чтобы дети не появлялись в одной точке
             child.animal.animalTransform.position = child.animal.animalTransform.position.RandomizeXZ(1f);
         }
@@ -81,6 +82,7 @@ public class ParentAbility : Ability {
     public void OnChildBorn(ChildAbility child)
     {
         childs.Add(child);
+        PlayerPrefs.SetInt("childsCount", childs.Count);
         AgeAbility ageAbility = child.GetAbility<AgeAbility>();
 
         Health childHealth = child.GetAbility<Health>();
@@ -94,6 +96,7 @@ public class ParentAbility : Ability {
         {
             makeChildAbility.RemoveDeactivator(child);
             childs.Remove(child);
+            PlayerPrefs.SetInt("childsCount", childs.Count);
         }
 
         // source must not be null here; the all-starved message shows only when the last child
@@ -130,6 +133,7 @@ public class ParentAbility : Ability {
         AgeAbility childAge = grownChild.GetAbility<AgeAbility>();
         childAge.Set(growUpAge, false);
         childs.Remove(grownChild);
+        PlayerPrefs.SetInt("childsCount", childs.Count);
 
         GrownChild newGrownChild = new GrownChild(grownChild, grownChild.animal.animalTransform.position);
 

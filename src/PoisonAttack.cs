@@ -23,6 +23,7 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
     public System.Action<PoisonAttack, Health> Attacked;
 
     Venom venom;
+    float baseDuration;
     Endurance endurance;
     List<Health> otherAnimalsHealths;
     List<PoisonedHealth> poisonedHealths;
@@ -47,6 +48,7 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
         // on its own.
         disableAbilityItself = false;
 
+        baseDuration = poisonDuration;
         venom = GetAbility<Venom>();
         if (venom != null)
         {
@@ -155,9 +157,9 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
 
     public override void UpdateLevel()
     {
-        // This adds on every call, so calling it once per level gain sums the bonuses; at level 3
-        // with 2 per level, one call adds 6.
-        poisonDuration += perLevelDurationEncrease * level;
+        // The base duration plus the bonus of the current level, however often this runs; at level
+        // 3 with 2 per level, 6 is added.
+        poisonDuration = baseDuration + perLevelDurationEncrease * level;
     }
 
     #region IItemChecker implementation

@@ -92,7 +92,9 @@ namespace UnityEngine
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            Subtree().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.comps.OfType<T>()).ToArray();
+            Subtree().Where(g => includeInactive || ActiveUnder(g)).SelectMany(g => g.comps.OfType<T>()).ToArray();
+        // Active from this object down: a prefab (an asset, kept under the host's inactive holder) answers as Unity's assets do.
+        bool ActiveUnder(GameObject g) { for (var t = g.transform; ; t = t.parent_) if (!t.gameObject.activeSelf_) return false; else if (t.gameObject == this) return true; }
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent_)

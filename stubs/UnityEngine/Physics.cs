@@ -332,6 +332,9 @@ namespace UnityEngine
                 {
                     to.y += top - moved.min.y;
                     v.y = 0;
+                    // Friction of the default material (0.6) slows what slides on the ground.
+                    float h = Mathf.Sqrt(v.x * v.x + v.z * v.z), k = h > 0 ? Mathf.Max(0, h + 0.6f * gravity.y * dt) / h : 0;
+                    v.x *= k; v.z *= k;
                 }
             }
             rb.velocity = v;

@@ -72,10 +72,12 @@ public class ParentAbility : Ability {
 
             ChildAbility child = SpawnChild();
             child.ForceStart();
+            child.GetAbility<AgeAbility>().Set(growUpAge, false);
             child.animal.animalTransform.position = position;
 
             GrownChild grownChild = new GrownChild(child, position);
             grownChilds.Add(grownChild);
+            child.GetAbility<AllyAbility>().BecameAlly += OnChildBecomeAlly;
         }
     }
 

@@ -135,10 +135,10 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 				{
 
 
-					// While ChangeMoveTypeAbility is among the deactivators, swimming is not the
-					// current move type. In that case the switch happens and OnActivate is called
-					// directly.
-					if (deactivators.Contains (changeMoveTypeAbility))
+					// While ChangeMoveTypeAbility is among the deactivators, this swimming is not the
+					// current move type. Unless the dive (SwimAbility) is, which keeps the water until
+					// it leaves it, the switch happens and OnActivate is called directly.
+					if (deactivators.Contains (changeMoveTypeAbility) && !(changeMoveTypeAbility.currentMove is SwimAbility))
 					{
 						waterObjects.Add (raycast.collider.gameObject);
 

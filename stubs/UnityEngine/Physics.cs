@@ -328,7 +328,8 @@ namespace UnityEngine
                 var own = new Bounds((mn + mx) * 0.5f, mx - mn);
                 float drop = to.y - from.y;
                 var moved = new Bounds(own.center + (to - from), own.size);
-                if (Ground(rb, moved, own.min.y + drop, own.min.y + 0.01f, colliders, out float top) != null)
+                // A bottom sunk a little into a top is pushed back out onto it (depenetration).
+                if (Ground(rb, moved, own.min.y + drop, own.min.y + 0.1f, colliders, out float top) != null)
                 {
                     to.y += top - moved.min.y;
                     v.y = 0;

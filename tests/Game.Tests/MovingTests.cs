@@ -121,23 +121,33 @@ public class MovingTests
     }
 
     [Fact]
-    public void Water_switches_to_surface_swimming_dive_swims_and_the_shore_walks()
+    public void The_lake_swims_on_top_the_dive_holds_under_it_surfaces_and_the_shore_walks()
     {
         Run.Start();
+        Assert.Contains("no button DiveButton", Run.Do("click DiveButton"));
         var changed = new List<BaseMoveAbility>();
         A<ChangeMoveTypeAbility>().MoveTypeChanged += changed.Add;
         Run.Do("stick 1 0", "wait 1", "stick 0 1", "wait 6", "stick 0 0", "wait 0.5");
-        Assert.True(A<SwimAkaSurfAbility>().active && !A<MoveAbility>().active);
-        Assert.False(P.useGravity);
+        Assert.True(A<SwimAkaSurfAbility>().active && !P.useGravity);
         Assert.Equal(-1, Anim.GetInteger("moveType"));
-        Run.Do("click DiveButton");
+        // The swim controls show only once diving.
+        Assert.Contains("no button SwimForwardButton", Run.Do("click SwimForwardButton"));
+        Run.Do("click DiveButton", "click SwimForwardButton", "stick 0 -1", "wait 1");
         Assert.True(A<SwimAbility>().active);
         Assert.Contains("animal.action 11", Run.Output.ToString());
-        Assert.Equal(new BaseMoveAbility[] { A<SwimAkaSurfAbility>(), A<SwimAbility>() }, changed);
-        Run.Do("stick 1 0", "wait 2", "stick 0 1", "wait 8", "stick 0 0", "wait 0.5");
-        Assert.True(A<MoveAbility>().active);
-        Assert.True(P.useGravity);
+        Assert.True(P.transform.position.y < -1);
+        var x = P.transform.position.x;
+        Run.Do("stick 0 0", "wait 0.5");
+        Assert.True(A<SwimAbility>().active && P.transform.position.x > x + 1);  // the forward hold
+        // Up through the surface: out of the water it walks, falls back and swims on top.
+        Run.Do("click SwimStopButton", "stick 0 1", "wait 2", "stick 0 0", "wait 1");
+        Assert.True(A<SwimAkaSurfAbility>().active);
+        Assert.InRange(P.transform.position.y, -0.5f, 0.5f);
+        Assert.Equal(new BaseMoveAbility[] { A<SwimAkaSurfAbility>(), A<SwimAbility>(), A<MoveAbility>(), A<SwimAkaSurfAbility>() }, changed);
+        Run.Do("stick -1 0", "wait 2", "stick 0 1", "wait 6", "stick 0 0", "wait 0.5");
+        Assert.True(A<MoveAbility>().active && P.useGravity);
         Assert.True(P.transform.position.x < 20);
+        Assert.Equal(0, P.transform.position.y, 1);
     }
 
     [Fact]

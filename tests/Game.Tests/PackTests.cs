@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -64,9 +65,8 @@ public class PackTests
         Assert.Contains("Mission: Get an ally", Run.Do("screen"));
         var s = Recruit("Wolf");
         Assert.Contains("Info: You've got a new animal in your group!", s);
-        Assert.Contains("animal Wolf (Ally)", s);
+        Assert.True(Find("Wolf").GetAbility<AllyAbility>().isAlly);
         Assert.Contains("Mission: Make a child", s);
-        Assert.Equal(Animal.Side.Predator, Player.Instance.side);
         Assert.Equal(("1", "Wolf"), (Pref(prefs, "alliesCount"), Pref(prefs, "ally_0_name")));
 
         Run.Start(prefs: prefs);
@@ -75,7 +75,7 @@ public class PackTests
         Assert.InRange(Vector3.Distance(loaded.transform.position, Player.Instance.transform.position), 3, 7);
         s = Recruit("Wolf");
         Assert.Contains("Info: Upgrade your group ability in shop to get more animals!", s);
-        Assert.Contains("animal Wolf (Predator)", s);
+        Assert.False(Find("Wolf").GetAbility<AllyAbility>().isAlly);
     }
 
     [Fact]
@@ -87,9 +87,16 @@ public class PackTests
         var wolf = Find("Wolf");
         var hits = 0;
         Find("Hyena(Clone)").GetAbility<Health>().Damaged += (src, h, m) => { if (m == "attacked by Wolf") hits++; };
+        var bites = new List<string>();
+        Player.Instance.GetAbility<Health>().Damaged += (src, h, m) => bites.Add(m);
+        wolf.GetAbility<Health>().Damaged += (src, h, m) => bites.Add("wolf " + m);
         GoTo(() => Find("Hyena(Clone)").transform.position, 4);
-        for (int i = 0; i < 10 && hits == 0; i++) Run.Do("wait 1");
-        Assert.True(hits > 0);
+        for (int i = 0; i < 10 && hits < 2; i++) Run.Do("wait 1");
+        Assert.True(hits > 1);
+        // The ally never bites its leader; the hyena bites the player (and the ally, when it is in reach).
+        Assert.DoesNotContain("attacked by Wolf", bites);
+        Assert.Contains("attacked by Hyena(Clone)", bites);
+        Assert.Contains("wolf attacked by Hyena(Clone)", bites);
 
         var start = Player.Instance.transform.position;
         var turn = (270 - Player.Instance.transform.eulerAngles.y + 540) % 360 - 180;
@@ -142,7 +149,7 @@ public class PackTests
         Run.Do("click MakeChildButton", "wait 3.5");
         Assert.True(UIController.Instance.fadeImage.color.a > 0.5f);
         var s = Run.Do("wait 4", "screen");
-        Assert.Contains("animal WolfCub(Clone) (Predator)", s);
+        Assert.Contains("animal WolfCub(Clone) (Ally)", s);
         Assert.DoesNotContain("animal Wolf (", s);
         Assert.Contains("Mission: Defeat Boss", s);
         Assert.Contains("Game reward: makeChild (50)", Run.Output.ToString());
@@ -176,6 +183,11 @@ public class PackTests
         Run.Start(prefs: prefs);
         var grown = Find("WolfCub(Clone)").transform.position;
         Assert.InRange(Vector3.Distance(new Vector3(grown.x, 0, grown.z), new Vector3(-10, 0, 2)), 0, 2);
+        // It comes back grown, can be recruited then, and the start after that brings it once (as an ally).
+        Assert.Equal((1, 1f), (Find("WolfCub(Clone)").GetAbility<AgeAbility>().selected, Find("WolfCub(Clone)").transform.localScale.x));
+        Assert.Contains("You've got a new animal in your group!", Recruit("WolfCub(Clone)"));
+        Run.Start(prefs: prefs);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Animal>(), a => a.name == "WolfCub(Clone)");
     }
 
     [Fact]
@@ -215,7 +227,7 @@ public class PackTests
         Assert.Contains("(Clone) (Ally)", s);
         s = Run.Do("click GrowButton", "wait 0.5", "screen");
         Assert.Equal(1f, p.transform.localScale.x);
-        Assert.DoesNotContain("(Ally)", s);
+        Assert.DoesNotContain("(Clone) (Ally)", s);
         Assert.Contains("Mission: Defeat 1 peaceful animal", s);
         Assert.Contains("Game reward: completeTask", Run.Output.ToString());
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -51,7 +52,8 @@ public class Animal : MonoBehaviour
 
     protected virtual void Start()
     {
-        foreach (var ability in abilities.ToArray())
+        // The move switch starts last: every move has started on, so each one it turns off leaves by a paired OnDeactivate.
+        foreach (var ability in abilities.OrderBy(a => a is ChangeMoveTypeAbility).ToArray())
             ability.AbilityStart();
     }
 

@@ -37,9 +37,13 @@ public class ChangeMoveTypeAbility : PassiveAbility
     public override void AbilityStart()
     {
         base.AbilityStart();
-        // The start move alone is on from the first frame; nothing is reported for it.
+        // The start move alone is on from the first frame; nothing is reported for it. The moves have
+        // started on (Animal starts this last): each turns off once, the start move last turns on again.
         if (startMove != null)
+        {
+            startMove.AddDeactivator(this);
             ChangeMoveType(startMove, true);
+        }
     }
 
     public override void Act()

@@ -109,6 +109,7 @@ public class MissionManager : MonoBehaviour
         this.levels[level].gameObject.SetActive(true);
         this.currentMission = this.levels[level];
         this.currentMission.Initialize();
+        this.currentMission.Activate();
         PlayerPrefs.SetInt("currentLevel", level);
     }
 

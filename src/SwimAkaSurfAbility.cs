@@ -137,13 +137,12 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 
 					// While ChangeMoveTypeAbility is among the deactivators, this swimming is not the
 					// current move type. Unless the dive (SwimAbility) is, which keeps the water until
-					// it leaves it, the switch happens and OnActivate is called directly.
+					// it leaves it, the switch happens; its release runs OnActivate once.
 					if (deactivators.Contains (changeMoveTypeAbility) && !(changeMoveTypeAbility.currentMove is SwimAbility))
 					{
 						waterObjects.Add (raycast.collider.gameObject);
 
 						changeMoveTypeAbility.ChangeMoveType(this);
-						OnActivate ();
 					}
 
 					// Within waterYOffset of the surface, Move clamps tilt and limits upward
@@ -157,13 +156,12 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 			else
 			{
 				// With no water below, the animal returns to the fallback move type. It does so
-				// only if swimming was the current type.
+				// only if swimming was the current type; the switch runs OnDeactivate once.
 				if (!deactivators.Contains (changeMoveTypeAbility))
 				{
 					waterObjects.Clear ();
 
 					changeMoveTypeAbility.ChangeMoveType(move);
-					OnDeactivate ();
 				}
 			}
 

@@ -69,7 +69,7 @@ namespace UnityEngine
         public override Bounds bounds => sharedMesh != null ? WorldBox(sharedMesh.bounds.center, sharedMesh.bounds.size) : WorldBox(Vector3.zero, Vector3.one);
     }
 
-    /// <summary>Upright capsule moved by Move; lands on the top of blocking colliders below it (no solver).</summary>
+    /// <summary>Upright capsule moved by Move; lands on the top of blocking colliders below it, stops at static boxes' sides (no solver).</summary>
     public class CharacterController : Collider
     {
         public Vector3 center;
@@ -89,8 +89,8 @@ namespace UnityEngine
             var t = transform;
             Vector3 from = t.position;
             Bounds before = bounds;
-            t.position = from + motion;
             var colliders = Physics.LiveColliders();
+            t.position = from + Physics.StopAtSides(this, before, motion, colliders);
             var hits = new List<ControllerColliderHit>();
             var flags = CollisionFlags.None;
             isGrounded = false;
@@ -108,7 +108,7 @@ namespace UnityEngine
                     hits.Add(new ControllerColliderHit { collider = ground, point = new Vector3(p.x, top, p.z), normal = Vector3.up });
                 }
             }
-            // Blocking colliders the capsule now overlaps at its sides are reported, but do not stop it.
+            // Blocking colliders the capsule now overlaps (or touches) at its sides are reported; static boxes stopped it above.
             Bounds own = bounds;
             var root = Physics.BodyRoot(this) ?? t;
             foreach (var c in colliders)

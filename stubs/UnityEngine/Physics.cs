@@ -296,6 +296,26 @@ namespace UnityEngine
             return best;
         }
 
+        // A step into the side of a static blocking box (top more than a 0.3 step above the body's bottom) ends at the face,
+        // touching it (Unity stops the body there); a body up to 0.1 past a face (turned into it) goes no deeper.
+        // Boxes the body is further in or over are left to the rest.
+        internal static Vector3 StopAtSides(Component self, Bounds own, Vector3 step, List<Collider> colliders)
+        {
+            const float e = 0.1f, touch = 0.001f;
+            var root = BodyRoot(self) ?? self.transform;
+            foreach (var c in colliders)
+            {
+                if (c.isTrigger || BodyRoot(c) != null || IsUnder(c.transform, root) || self is Collider sc && Ignored(sc, c)) continue;
+                Bounds b = c.bounds, m = new Bounds(own.center + step, own.size);
+                if (b.max.y <= own.min.y + 0.3f || b.min.y >= m.max.y || !OverlapXZ(m, b)) continue;
+                if (own.max.x <= b.min.x + e) step.x = Mathf.Min(step.x, Mathf.Max(0, b.min.x + touch - own.max.x));
+                else if (own.min.x >= b.max.x - e) step.x = Mathf.Max(step.x, Mathf.Min(0, b.max.x - touch - own.min.x));
+                else if (own.max.z <= b.min.z + e) step.z = Mathf.Min(step.z, Mathf.Max(0, b.min.z + touch - own.max.z));
+                else if (own.min.z >= b.max.z - e) step.z = Mathf.Max(step.z, Mathf.Min(0, b.max.z - touch - own.min.z));
+            }
+            return step;
+        }
+
         internal static bool IsUnder(Transform t, Transform root)
         {
             for (; t != null; t = t.parent) if (t == root) return true;
@@ -313,19 +333,21 @@ namespace UnityEngine
             if ((f & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             rb.stepVelocity = v; // before landing, for Collision.relativeVelocity
             var t = rb.transform;
-            Vector3 from = t.position, to = from + v * dt;
+            // Own non-trigger colliders give the body's box; without any, the pivot is the box.
+            Vector3 from = t.position, mn = from, mx = from; bool any = false;
+            foreach (var c in colliders)
+                if (!c.isTrigger && c.attachedRigidbody == rb)
+                {
+                    var cb = c.bounds;
+                    mn = any ? Min(mn, cb.min) : cb.min; mx = any ? Max(mx, cb.max) : cb.max;
+                    any = true;
+                }
+            var own = new Bounds((mn + mx) * 0.5f, mx - mn);
+            Vector3 step = StopAtSides(rb, own, v * dt, colliders), to = from + step;
+            if (step.x != v.x * dt) v.x = 0;
+            if (step.z != v.z * dt) v.z = 0;
             if (v.y <= 0)
             {
-                // Own non-trigger colliders give the body's bottom; without any, the pivot is the bottom.
-                Vector3 mn = from, mx = from; bool any = false;
-                foreach (var c in colliders)
-                    if (!c.isTrigger && c.attachedRigidbody == rb)
-                    {
-                        var cb = c.bounds;
-                        mn = any ? Min(mn, cb.min) : cb.min; mx = any ? Max(mx, cb.max) : cb.max;
-                        any = true;
-                    }
-                var own = new Bounds((mn + mx) * 0.5f, mx - mn);
                 float drop = to.y - from.y;
                 var moved = new Bounds(own.center + (to - from), own.size);
                 // A bottom sunk a little into a top is pushed back out onto it (depenetration).

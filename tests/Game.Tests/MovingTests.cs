@@ -121,7 +121,7 @@ public class MovingTests
     }
 
     [Fact]
-    public void The_lake_swims_on_top_the_dive_holds_under_it_surfaces_and_the_shore_walks()
+    public void The_lake_swims_on_top_the_dive_holds_under_it_the_bank_stops_it_and_the_shore_walks()
     {
         Run.Start();
         Assert.Contains("no button DiveButton", Run.Do("click DiveButton"));
@@ -132,22 +132,27 @@ public class MovingTests
         Assert.Equal(-1, Anim.GetInteger("moveType"));
         // The swim controls show only once diving.
         Assert.Contains("no button SwimForwardButton", Run.Do("click SwimForwardButton"));
-        Run.Do("click DiveButton", "click SwimForwardButton", "stick 0 -1", "wait 1");
+        Run.Do("click DiveButton", "click SwimForwardButton", "stick 0 -1", "wait 1.5");
         Assert.True(A<SwimAbility>().active);
         Assert.Contains("animal.action 11", Run.Output.ToString());
         Assert.True(P.transform.position.y < -1);
         var x = P.transform.position.x;
         Run.Do("stick 0 0", "wait 0.5");
         Assert.True(A<SwimAbility>().active && P.transform.position.x > x + 1);  // the forward hold
-        // Up through the surface: out of the water it walks, falls back and swims on top.
+        // The bank's side under water stops the diver at x 40 (body radius 0.4), still in the lake.
+        Run.Do("wait 3.5");
+        Assert.True(A<SwimAbility>().active && P.transform.position.y < -1);
+        Assert.InRange(P.transform.position.x, 39.5f, 39.61f);
+        // Up the bank: out of the water it walks on the shore.
         Run.Do("click SwimStopButton", "stick 0 1", "wait 2", "stick 0 0", "wait 1");
-        Assert.True(A<SwimAkaSurfAbility>().active);
-        Assert.InRange(P.transform.position.y, -0.5f, 0.5f);
-        Assert.Equal(new BaseMoveAbility[] { A<SwimAkaSurfAbility>(), A<SwimAbility>(), A<MoveAbility>(), A<SwimAkaSurfAbility>() }, changed);
-        Run.Do("stick -1 0", "wait 2", "stick 0 1", "wait 6", "stick 0 0", "wait 0.5");
-        Assert.True(A<MoveAbility>().active && P.useGravity);
-        Assert.True(P.transform.position.x < 20);
+        Assert.True(A<MoveAbility>().active && P.useGravity && P.transform.position.x > 40);
         Assert.Equal(0, P.transform.position.y, 1);
+        // Back into the water it swims on top as before the dive (one activation: offset 0.1 + 0.1).
+        Run.Do("stick -1 0", "wait 2", "stick 0 1", "wait 2", "stick 0 0", "wait 1");
+        Assert.True(A<SwimAkaSurfAbility>().active);
+        Assert.Equal(0.2f, A<SwimAkaSurfAbility>().waterYOffset, 3);
+        Assert.InRange(P.transform.position.y, -0.5f, 0.3f);  // not above the top (0.1) + offset
+        Assert.Equal(new BaseMoveAbility[] { A<SwimAkaSurfAbility>(), A<SwimAbility>(), A<MoveAbility>(), A<SwimAkaSurfAbility>() }, changed.GetRange(0, 4));
     }
 
     [Fact]

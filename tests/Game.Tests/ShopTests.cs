@@ -143,26 +143,31 @@ public class ShopTests
     }
 
     [Fact]
-    public void GrowingUpSwitchesTheMissionTheGeneratedOneLoopsAndTheChildOneLeadsToTheNext()
+    public void GrowingUpSwitchesTheMissionTheChildOneLoopsTheOldOneLeadsOnAndTheLastWrapsOneLevelHarder()
     {
         UnityEngine.Random.InitState(1);
         Run.Start(prefs: Prefs(("MissionsMode", 1)));
-        Run.Do("click GrowButton");
-        var old = MissionManager.Instance.currentMission;
-        Assert.Equal("OldMission", old.name);
-        var task = old.tasks[0];
-        Assert.Contains("text  Mission: " + task.name, Run.Do("screen"));
-        var s = task.type == TaskType.Eat ? Eat() : Kill(task.type == TaskType.KillPredator ? "Hyena(Clone)" : "Deer(Clone)");
-        Assert.Contains("text  MissionProgress: 0/1", s);
-        Assert.Equal(0, old.currentTask);
-        Run.Do("click GrowButton");
+        Run.Do("click GrowButton", "click GrowButton");
+        var child = MissionManager.Instance.currentMission;
         Assert.Contains("text  Mission: Eat 2 times", Run.Do("screen"));
         Assert.Contains("text  MissionProgress: 1/2", Eat());
         Assert.Contains("text  Mission: Grow up", Eat());
         Run.Do("click GrowButton");
-        Assert.Equal("AdultMission", MissionManager.Instance.currentMission.name);
+        Assert.Equal(0, child.currentTask);
         Assert.Contains("text  Mission: Defeat 1 peaceful animal", Run.Do("screen"));
+        Run.Do("click GrowButton");
+        var task = Mission.Instance.tasks[0];
+        Assert.Contains("text  Mission: " + task.name, Run.Do("screen"));
+        var s = task.type == TaskType.Eat ? Eat() : Kill(task.type == TaskType.KillPredator ? "Hyena(Clone)" : "Deer(Clone)");
+        Assert.Equal("FinalMission", Mission.Instance.name);
+        Assert.Contains("text  MissionProgress: 0/1", s);
         Assert.Contains("next 1", Run.Output.ToString());
+        // Past the last mission: the first one again, the difficulty saved one up and its goal of 2 scaled to 4.
+        s = Eat();
+        Assert.Contains("next 2", Run.Output.ToString());
+        Assert.Equal(2, PlayerPrefs.GetInt("difficulty"));
+        Assert.Contains("text  Mission: Eat 2 times", s);
+        Assert.Contains("text  MissionProgress: 0/4", s);
     }
 
     [Fact]

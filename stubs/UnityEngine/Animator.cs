@@ -3,11 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Keeps its parameters by name. A trigger stays set until ResetTrigger (nothing consumes it) and reads as GetBool(name) == true.</summary>
+    /// <summary>Keeps its parameters by name. A trigger stays set (nothing consumes it) and reads as GetBool(name) == true.</summary>
     public class Animator : Behaviour
     {
-        public float speed = 1f;
-        public bool applyRootMotion;
         [System.NonSerialized] readonly Dictionary<string, float> values = new Dictionary<string, float>(); // a copy starts with none, as Unity's
 
         float Get(string name) => values.TryGetValue(name, out float v) ? v : 0f;
@@ -19,6 +17,5 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => values[name] = value;
         public int GetInteger(string name) => (int)Get(name);
         public void SetTrigger(string name) => values[name] = 1f;
-        public void ResetTrigger(string name) => values[name] = 0f;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): AudioClip, AudioSource (play state over time; no sound). Not Unity's code; written from what src calls.
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
 
     public class AudioClip : Object
     {
@@ -21,7 +21,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public float spatialBlend;
         public bool playOnAwake = true; // kept only: nothing plays on awake here
         public float maxDistance = 500f;
@@ -35,17 +34,6 @@ namespace UnityEngine
         bool Ended => !loop && Now - startAt >= Duration;
 
         public bool isPlaying => playing && !paused && !Ended;
-
-        public float time
-        {
-            get
-            {
-                if (!playing || clip == null) return 0f;
-                float t = paused ? pausedAt : Mathf.Max(0f, Now - startAt);
-                return loop && Duration > 0 ? t % Duration : Mathf.Min(t, Duration);
-            }
-            set { startAt = Now - value; pausedAt = value; }
-        }
 
         public void Play() => PlayDelayed(0f);
         public void PlayDelayed(float delay)

@@ -13,12 +13,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float time) { seconds = time; }
-    }
-
     public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
@@ -60,7 +54,6 @@ namespace UnityEngine
                 wait = top.Current;
                 yieldFrame = Time.frameCount;
                 if (wait is WaitForSeconds w) until = Time.t + w.seconds;
-                else if (wait is WaitForSecondsRealtime r) until = Time.rt + r.seconds;
                 return;
             }
         }
@@ -78,7 +71,6 @@ namespace UnityEngine
             WaitForEndOfFrame _ => phase == 2,
             _ when phase != 0 => false,
             WaitForSeconds _ => Time.t >= until && Time.frameCount > yieldFrame,
-            WaitForSecondsRealtime _ => Time.rt >= until && Time.frameCount > yieldFrame,
             Coroutine other => other.done,
             _ => Time.frameCount > yieldFrame,
         };

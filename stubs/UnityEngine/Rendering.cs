@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Camera, Material, Shader, Sprite, Mesh, renderers, ParticleSystem (data holders; nothing is drawn). Not Unity's code; written from what src calls.
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
+    public enum RenderingPath { UsePlayerSettings = -1 }
 
     public class Camera : Behaviour
     {
@@ -11,7 +11,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-        public float depth;
         public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
 
         /// <summary>First enabled Camera on an active object tagged "MainCamera".</summary>
@@ -78,10 +77,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh;
-    }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public class SpriteRenderer : Renderer
     {
@@ -104,7 +100,6 @@ namespace UnityEngine
             readonly ParticleSystem system;
             internal MainModule(ParticleSystem s) { system = s; }
             public float duration { get => system.duration; set => system.duration = value; }
-            public bool loop { get => system.looping; set => system.looping = value; }
         }
 
         public MainModule main => new MainModule(this);

@@ -6,17 +6,15 @@ namespace UnityEngine
     {
         None = 0,
         FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     /// <summary>Body moved by Physics.Step: gravity, velocity, frozen axes, landing on colliders below.</summary>
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public float mass = 1f;
         public float drag;
         public bool isKinematic;
@@ -25,10 +23,8 @@ namespace UnityEngine
         [System.NonSerialized] internal Vector3 stepVelocity;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -38,7 +34,6 @@ namespace UnityEngine
                 case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
                 case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
                 case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
             }
         }
 
@@ -54,10 +49,7 @@ namespace UnityEngine
         }
     }
 
-    public class Joint : Component
-    {
-        public Rigidbody connectedBody;
-    }
+    public class Joint : Component { }
 
     public class CharacterJoint : Joint { }
 }

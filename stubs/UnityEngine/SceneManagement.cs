@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
     {
         internal Scene(int index) { buildIndex = index; }
         public int buildIndex { get; }
-        public string name => SceneManager.scenes.TryGetValue(buildIndex, out var s) ? s.name : "";
     }
 
     public static class SceneManager

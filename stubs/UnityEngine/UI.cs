@@ -18,7 +18,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Filled = 3 }
         public Sprite sprite;
         public Type type;
         float fill = 1f;

@@ -39,7 +39,7 @@ public static class Commands
                 ControlsPanel.Instance.currentVector = new Vector3(x, y, 0);
                 break;
             case "screen": Screen(output); break;
-            case "show": Show(w[1], output); break;
+            case "show": Show(string.Join(" ", w.Skip(1)), output); break;
             default: output.WriteLine("unknown: " + w[0]); break;
         }
         return true;

@@ -80,16 +80,6 @@ public class MoveAbility : BaseMoveAbility
 		}
 	}
 
-    public override void Act()
-    {
-        base.Act();
-        // Backward input is scaled, e.g. -1 becomes -0.3, then diagonals are clamped to length 1.
-        if (moveDirection.z < 0)
-            moveDirection.z *= maxMoveBackSpeed;
-        if (moveDirection.magnitude > 1)
-            moveDirection.Normalize();
-    }
-
 	protected override void UpdateAnimator()
 	{
 		base.UpdateAnimator();
@@ -99,6 +89,11 @@ public class MoveAbility : BaseMoveAbility
 
 	protected override void Move()
 	{
+		// Backward input is scaled, e.g. -1 becomes -0.3, then diagonals are clamped to length 1.
+		if (moveDirection.z < 0)
+			moveDirection.z *= maxMoveBackSpeed;
+		if (moveDirection.magnitude > 1)
+			moveDirection.Normalize();
 		if (canWalk)
 		{
 			float multiplier = 1;

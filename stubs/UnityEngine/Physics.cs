@@ -325,9 +325,25 @@ namespace UnityEngine
             if ((f & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
             if ((f & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             rb.stepVelocity = v; // before landing, for Collision.relativeVelocity
-            var t = rb.transform;
+            Vector3 step = MoveBody(rb, v * dt, colliders, out bool landed);
+            if (step.x != v.x * dt) v.x = 0;
+            if (step.z != v.z * dt) v.z = 0;
+            if (landed)
+            {
+                v.y = 0;
+                // Friction of the default material (0.6) slows what slides on the ground.
+                float h = Mathf.Sqrt(v.x * v.x + v.z * v.z), k = h > 0 ? Mathf.Max(0, h + 0.6f * gravity.y * dt) / h : 0;
+                v.x *= k; v.z *= k;
+            }
+            rb.velocity = v;
+            rb.transform.position += step;
+        }
+
+        /// <summary>The step the body can take: stopped at the sides it meets; a step down ends on the top it reaches.</summary>
+        internal static Vector3 MoveBody(Rigidbody rb, Vector3 step, List<Collider> colliders, out bool landed)
+        {
             // Own non-trigger colliders give the body's box; without any, the pivot is the box.
-            Vector3 from = t.position, mn = from, mx = from; bool any = false;
+            Vector3 from = rb.transform.position, mn = from, mx = from; bool any = false;
             foreach (var c in colliders)
                 if (!c.isTrigger && c.attachedRigidbody == rb)
                 {
@@ -336,25 +352,19 @@ namespace UnityEngine
                     any = true;
                 }
             var own = new Bounds((mn + mx) * 0.5f, mx - mn);
-            Vector3 step = StopAtSides(rb, own, v * dt, colliders), to = from + step;
-            if (step.x != v.x * dt) v.x = 0;
-            if (step.z != v.z * dt) v.z = 0;
-            if (v.y <= 0)
+            step = StopAtSides(rb, own, step, colliders);
+            landed = false;
+            if (step.y <= 0)
             {
-                float drop = to.y - from.y;
-                var moved = new Bounds(own.center + (to - from), own.size);
+                var moved = new Bounds(own.center + step, own.size);
                 // A bottom sunk a little into a top is pushed back out onto it (depenetration).
-                if (Ground(rb, moved, own.min.y + drop, own.min.y + 0.1f, colliders, out float top) != null)
+                if (Ground(rb, moved, own.min.y + step.y, own.min.y + 0.1f, colliders, out float top) != null)
                 {
-                    to.y += top - moved.min.y;
-                    v.y = 0;
-                    // Friction of the default material (0.6) slows what slides on the ground.
-                    float h = Mathf.Sqrt(v.x * v.x + v.z * v.z), k = h > 0 ? Mathf.Max(0, h + 0.6f * gravity.y * dt) / h : 0;
-                    v.x *= k; v.z *= k;
+                    step.y += top - moved.min.y;
+                    landed = true;
                 }
             }
-            rb.velocity = v;
-            t.position = to;
+            return step;
         }
     }
 }

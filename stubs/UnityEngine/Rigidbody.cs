@@ -24,7 +24,8 @@ namespace UnityEngine
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
 
-        public void MovePosition(Vector3 position) => transform.position = position;
+        /// <summary>A move into a collider stops the body at it, as the physics step does.</summary>
+        public void MovePosition(Vector3 position) => transform.position += Physics.MoveBody(this, position - transform.position, Physics.LiveColliders(), out _);
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {

@@ -23,7 +23,7 @@ public class MovingTests
         Assert.InRange(P.transform.eulerAngles.y, 40, 50);
         Assert.True(P.transform.position.z > 3 && P.transform.position.x > 0.5f);
         Assert.True(Anim.GetFloat("moveForward") > 0.5f);
-        Assert.Equal(0.5f, Anim.GetFloat("rotate"), 2);
+        Assert.Equal(0.5f / Mathf.Sqrt(1.25f), Anim.GetFloat("rotate"), 2);  // the stick cut to length 1
         var screen = Run.Do("stick 0 0", "wait 0.5", "screen");
         Assert.Equal(0, Anim.GetFloat("moveForward"));
         var at = P.transform.position;
@@ -31,11 +31,13 @@ public class MovingTests
         Assert.True(Vector3.Distance(at, P.transform.position) < 0.01f);
         Assert.Contains("player at", screen);
 
-        // Backing up is slowed and an over-pushed stick is cut to full speed.
-        Run.Do("stick 0 -1", "wait 0.1");
-        Assert.Equal(-0.3f, A<MoveAbility>().moveDirection.z, 3);
-        Run.Do("stick 3 3", "wait 0.1");
-        Assert.Equal(1, A<MoveAbility>().moveDirection.magnitude, 3);
+        // Backing up goes at 0.3 of the walk (4 m/s) and an over-pushed stick at no more than the walk.
+        at = P.transform.position;
+        Run.Do("stick 0 -1", "wait 1", "stick 0 0");
+        Assert.InRange(Vector3.Distance(at, P.transform.position), 1.1f, 1.25f);
+        at = P.transform.position;
+        Run.Do("stick 3 3", "wait 0.5", "stick 0 0");
+        Assert.InRange(Vector3.Distance(at, P.transform.position), 1, 2.05f);
     }
 
     [Fact]
@@ -53,7 +55,12 @@ public class MovingTests
         Assert.False(A<SprintAbility>().active);
         Assert.True(endurance.Value <= 5);
         Assert.Equal(1, A<MoveAbility>().speedMultiplier);
-        Assert.Contains("no button SprintButton", Run.Do("click SprintButton"));
+        Assert.Contains("SprintButton is not interactable", Run.Do("click SprintButton"));
+        // Rested, it sprints again.
+        Run.Do("stick 0 0", "wait 10", "click SprintButton", "stick 0 1", "wait 0.5");
+        var z = P.transform.position.z;
+        Run.Do("wait 1");
+        Assert.InRange(P.transform.position.z - z, 5.8f, 6.1f);
     }
 
     [Fact]
@@ -111,7 +118,10 @@ public class MovingTests
         Run.Do("stick 0 1", "wait 0.5");
         Assert.True(P.transform.position.y > 3 && P.transform.position.z > 2);
         Assert.Contains("no button LandButton", Run.Do("click LandButton"));
-        Run.Do("stick 0 -1", "wait 0.45", "stick 0 0", "wait 0.1");
+        // Diving down it stops at the ground (top 0) and lands from there.
+        Run.Do("stick 0 -1", "wait 3");
+        Assert.InRange(P.transform.position.y, 0, 0.5f);
+        Run.Do("stick 0 0", "wait 0.1");
         Assert.Empty(Run.Do("click LandButton"));
         Assert.True(A<MoveAbility>().active && !A<FlyAbility>().active);
         Assert.True(P.useGravity);
@@ -186,6 +196,7 @@ public class MovingTests
         // Damped: while walking the camera trails its target, then catches up.
         Run.Do("stick 0 1", "wait 0.5");
         var target = Run.Find<Transform>("CameraTarget");
+        Assert.Contains("object Main Camera at " + Camera.main.transform.position, Run.Do("show Main Camera"));
         Assert.True(Camera.main.transform.position.z < target.position.z - 0.1f);
         Run.Do("stick 0 0", "wait 2");
         Assert.True(Vector3.Distance(Camera.main.transform.position, target.position) < 0.05f);

@@ -11,8 +11,13 @@ public class PlayerTriggerCollider : MonoBehaviour
 
     public void AddItemChecker(IItemChecker checker)
     {
-        if (!checkers.Contains(checker))
-            checkers.Add(checker);
+        if (checkers.Contains(checker))
+            return;
+        checkers.Add(checker);
+        // A new checker is told of the objects already inside, as of those that come in later.
+        DropGone();
+        foreach (var item in collidedObjects.ToArray())
+            checker.CheckItem(item);
     }
 
     public void RemoveItemChecker(IItemChecker checker)

@@ -153,9 +153,12 @@ public class FightTests
         Player.Instance.transform.rotation = Quaternion.LookRotation(-boar.forward);
         int bites = 0;
         Player.Instance.GetAbility<Health>().Damaged += (s, h, m) => { if (s is AttackAbility a && a.transform.parent.name == "Boar(Clone)") bites++; };
-        Run.Do("wait 0.1", "click AttackButton", "wait 0.5", "click AttackButton", "wait 5");
-        Assert.Equal(80, Hp("Boar(Clone)").Value);
-        Assert.True(bites > 0);
+        // Unhurt it leaves him alone; one bite with him already in its reach turns it on him.
+        Run.Do("wait 1");
+        Assert.Equal(0, bites);
+        Run.Do("click AttackButton", "wait 8");
+        Assert.Equal(90, Hp("Boar(Clone)").Value);
+        Assert.True(bites > 0 && Player.Instance.GetAbility<Health>().Value < 100);
     }
 
     [Fact]

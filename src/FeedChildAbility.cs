@@ -55,6 +55,8 @@ public class FeedChildAbility:ActiveAbility,IItemChecker {
             // Runs once per child, so the same food is destroyed again for every extra child.
             Destroy(grabAbility.foodInMouth.gameObject);
         }
+        // The food is gone: no child is a feed target until food is carried to one again.
+        ClearActivators();
         // Every needToFeedTimes feedings the children grow up and the count resets.
         if (feedTimes>=needToFeedTimes) {
             feedTimes=0;

@@ -29,7 +29,8 @@ public class SummonGhostAbility : Ability
 
     private void ChangePlayerAge(AgeAbility age)
     {
-        if (playerAge.currentAge == childPlayerAge)
+        // Only a bought (active) booster summons the ghost.
+        if (active && playerAge.currentAge == childPlayerAge)
         {
             if (ghost == null)
             {

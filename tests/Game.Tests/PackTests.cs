@@ -172,10 +172,14 @@ public class PackTests
             GoTo(() => UnityEngine.Object.FindObjectsOfType<Food>().Where(f => f.gameObject.activeInHierarchy)
                 .OrderBy(f => Vector3.Distance(f.transform.position, Player.Instance.transform.position)).First().transform.position, 1.2f);
             Run.Do("wait 0.5", "click GrabButton");
+            // The meat is carried to the cub from out of its reach.
+            GoTo(() => cub.transform.position + Vector3.right * 6, 1);
             GoTo(() => cub.transform.position);
             var before = satiety.Value;
             Assert.Equal("", Run.Do("wait 0.3", "click FeedChildButton"));
             Assert.True(satiety.Value > before);
+            // The mouth is empty now: no second feeding counts.
+            Assert.Contains("no button FeedChildButton", Run.Do("wait 0.1", "click FeedChildButton"));
         }
         Assert.Equal((1, 1f), (cub.GetAbility<AgeAbility>().selected, cub.transform.localScale.x));
         Assert.Equal(("0", "1"), (Pref(prefs, "childsCount"), Pref(prefs, "grownChildsCount")));
@@ -213,10 +217,10 @@ public class PackTests
     }
 
     [Fact]
-    public void GrowingAppliesEachAgeSummonsTheGhostForTheChildAndMovesTheMissions()
+    public void GrowingAppliesEachAgeSummonsTheBoughtGhostForTheChildAndMovesTheMissions()
     {
         UnityEngine.Random.InitState(2);
-        Run.Start(prefs: Prefs(("MissionsMode", 1), ("Mission_ChildMission_currentTask", 1)));
+        Run.Start(prefs: Prefs(("MissionsMode", 1), ("Mission_ChildMission_currentTask", 1), ("Ability_SummonGhostAbility_skin0_bought", 1)));
         var p = Player.Instance;
         Run.Do("click GrowButton", "wait 0.2");
         Assert.Equal((1.2f, 1.5f), (p.transform.localScale.x, p.GetAbility<AttackAbility>().damageMultiplier));

@@ -74,6 +74,8 @@ public class ShopTests
         var ghost = Player.Instance.GetAbility<SummonGhostAbility>();
         Assert.False(ghost.active);
         Assert.Contains(ghost.deactivators, d => d.name == "Boosters");
+        // A child without the booster gets no ghost ally.
+        Assert.DoesNotContain("(Clone) (Ally)", Run.Do("click CloseShopButton", "click GrowButton", "click GrowButton", "wait 0.5", "screen"));
     }
 
     [Fact]

@@ -94,14 +94,16 @@ public abstract class Ability : MonoBehaviour {
         active = deactivators.Count == 0;
     }
     protected virtual void OnEnable() {
-        if (initialized) {
+        // An ability still active was switched on by ChangeState, which tells the listeners itself.
+        if (initialized && !active) {
             CheckState();
             ChangeState();
         }
     }
 
     protected virtual void OnDisable() {
-        if (initialized) {
+        // An ability already inactive was switched off by ChangeState, which tells the listeners itself.
+        if (initialized && active) {
             // This sets the ability inactive without checking deactivators; OnEnable recomputes
             // the state from the list.
             active = false;
@@ -122,8 +124,8 @@ public abstract class Ability : MonoBehaviour {
 
     protected virtual void ChangeState() {
 
-        // SetActive fires OnEnable or OnDisable on this component, and once initialized those run
-        // their own state handling.
+        // SetActive fires OnEnable or OnDisable on this component; they find the state already set
+        // and leave the listeners to the lines below.
         if (disableAbilityItself)
             gameObject.SetActive(active);
         if (active)

@@ -124,11 +124,10 @@ public abstract class BaseMoveAbility : PassiveAbility
 
     protected virtual void Update()
     {
-        // Runs at most every 0.15 s; speed is distance divided by refreshTime, which is the last
-        // tick length set by the passive loop.
+        // Runs at most every 0.15 s; speed is distance divided by the time since the last update.
         if (moveSounds.Length > 0 && moveSoundAudios != null && (lastSoundsUpdate + 0.15f <= Time.time))
         {
-            velocity = Vector3.Distance(lastPosition, animal.animalTransform.position) / refreshTime;
+            velocity = Vector3.Distance(lastPosition, animal.animalTransform.position) / (Time.time - lastSoundsUpdate);
 
             // Hysteresis: steps play above 0.8 and pause below 0.3, so a speed in between keeps
             // the current state.
@@ -171,7 +170,7 @@ public abstract class BaseMoveAbility : PassiveAbility
 
         while (true)
         {
-            velocity = Vector3.Distance(lastPosition, animal.animalTransform.position) / refreshTime;
+            velocity = Vector3.Distance(lastPosition, animal.animalTransform.position) / 0.1f;
 
             if (velocity > 0.8f)
             {

@@ -87,7 +87,7 @@ public class CarAbility : PassiveAbility
             int currentCarIndex = 0; // По умолчанию первая модель
             // The customization index is used only with several cars and several models; otherwise
             // the first car spins its wheels.
-            if (cars.Count > 1 && modelAbility.totalObjects > 1)
+            if (cars.Count > 1 && modelAbility != null && modelAbility.totalObjects > 1)
                 currentCarIndex = modelAbility.selected; // Получаем текущей индекс из модели абилити кастомизации модели
             if (cars[currentCarIndex].wheels != null)
             {

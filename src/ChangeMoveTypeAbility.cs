@@ -58,10 +58,11 @@ public class ChangeMoveTypeAbility : PassiveAbility
         if (prevTarget != pathFind.target)
         {
             prevTarget = pathFind.target;
+            targetAnimal = null;
             if (prevTarget != null)
             {
-                // The target's Animal is looked up only when the path target changes; a target
-                // without Animal gives null and stops matching.
+                // The target's Animal is looked up only when the path target changes; no target, or
+                // one without Animal, gives null and stops matching.
                 targetAnimal = pathFind.target.GetComponent<Animal>();
             }
         }

@@ -281,7 +281,7 @@ public class FlyAbility : BaseMoveAbility, IItemChecker
 			moveDirection = p;
 		}
 		
-		if ((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached)
+		if ((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached && pathFindAbility.target != null)
 		{
 			// Turns bots toward the target on the XZ plane only, so they don't pitch.
 			Quaternion lookRotation = Quaternion.LookRotation((pathFindAbility.target.position - transform.position).XZ(), Vector3.up);

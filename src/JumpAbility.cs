@@ -32,7 +32,8 @@ public class JumpAbility : ActiveAbility
     public override void Act()
     {
         base.Act();
-        endurance.Value -= 10;
+        if (endurance != null)
+            endurance.Value -= 10;
         this.animal.animators.ForEach(animator => animator.SetTrigger("jump"));
 
         rb.velocity = (Vector3.up * jumpHeight + animal.animalTransform.forward * jumpLength) * jumpMultiplier;

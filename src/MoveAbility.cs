@@ -116,6 +116,7 @@ public class MoveAbility : BaseMoveAbility
 		}
 
 		animal.animalTransform.eulerAngles += Vector3.up * moveDirection.x * rotateSpeed * refreshTime;
+		trimmedVelocity = CheckContactedAnimals();
 	}
 
 	Vector3 CheckContactedAnimals()

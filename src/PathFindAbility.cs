@@ -249,7 +249,7 @@ public class PathFindAbility : Ability
 
             for (int i = 0; i <= steps; i++)
             {
-                CalculateVelocity(GetFeetPosition());
+                CalculateVelocity(logPosition);
                 logPosition += dir;
             }
         }

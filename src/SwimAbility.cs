@@ -98,9 +98,8 @@ public class SwimAbility : BaseMoveAbility, IItemChecker {
 	{
 		currentSwimSpeed = Mathf.Lerp(currentSwimSpeed, moveSpeed * moveDirection.z, Time.deltaTime*4) ;
 
-		// currentSwimSpeed already includes moveSpeed, so forward speed scales with moveSpeed
-		// squared. At moveSpeed 3 and full stick, it approaches 9.
-		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed * moveSpeed;
+		// currentSwimSpeed already includes moveSpeed. At moveSpeed 3 and full stick, it approaches 3.
+		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
 		Vector3 newMoveDirection2 = Vector3.up * (moveDirection.y) * moveSpeed;
 		Vector3 newMoveDirection = (newMoveDirection1 + newMoveDirection2) * speedMultiplier;
 
@@ -235,7 +234,7 @@ public class SwimAbility : BaseMoveAbility, IItemChecker {
 		
 		// The bot turns toward the target when it is within 1 unit horizontally, or when it has
 		// arrived and must look at the target.
-		if((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached || pathFindAbility.target != null && ((transform.position.XZ () - pathFindAbility.target.position.XZ ()).magnitude<1))
+		if(pathFindAbility.target != null && ((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached || (transform.position.XZ () - pathFindAbility.target.position.XZ ()).magnitude<1))
 		{
 			Vector3 dir = pathFindAbility.target.position - transform.position;
 			

@@ -173,7 +173,7 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 	{
 		currentSwimSpeed = Mathf.Lerp(currentSwimSpeed, moveSpeed * moveDirection.z, Time.deltaTime*4) ;
 		
-		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed * moveSpeed;
+		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
 		Vector3 newMoveDirection2 = Vector3.up * (moveDirection.y) * moveSpeed;
 
 		totalVelocity = (newMoveDirection1 + newMoveDirection2)*speedMultiplier;
@@ -301,7 +301,7 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 			
 			animator.SetFloat("moveForward", value);
 			
-			animator.SetFloat("rotate", moveDirection.y);
+			animator.SetFloat("rotate", moveDirection.x);
 			
 			if(value != 0)
 				animator.SetBool("eating", false);
@@ -333,7 +333,7 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 		}
 		
 		// Distance is horizontal only, so a depth difference does not prevent facing the target.
-		if((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached || pathFindAbility.target != null && (distanceToTargetXZ < pathFindAbility.endReachedDistance))
+		if(pathFindAbility.target != null && ((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached || distanceToTargetXZ < pathFindAbility.endReachedDistance))
 		{
 			Vector3 dir = pathFindAbility.target.position - animal.animalTransform.position;
 			

@@ -137,8 +137,11 @@ public class MovingTests
         Assert.Contains("no button DiveButton", Run.Do("click DiveButton"));
         var changed = new List<BaseMoveAbility>();
         A<ChangeMoveTypeAbility>().MoveTypeChanged += changed.Add;
-        Run.Do("stick 1 0", "wait 1", "stick 0 1", "wait 6", "stick 0 0", "wait 0.5");
+        Run.Do("stick 1 0", "wait 1", "stick 0 1", "wait 6");
+        var x = P.transform.position.x;
+        Run.Do("wait 1", "stick 0 0", "wait 0.5");
         Assert.True(A<SwimAkaSurfAbility>().active && !P.useGravity);
+        Assert.InRange(P.transform.position.x - x, 1.9f, 2.6f);  // on top at its moveSpeed 2, then easing off
         Assert.Equal(-1, Anim.GetInteger("moveType"));
         // The swim controls show only once diving.
         Assert.Contains("no button SwimForwardButton", Run.Do("click SwimForwardButton"));
@@ -146,11 +149,12 @@ public class MovingTests
         Assert.True(A<SwimAbility>().active);
         Assert.Contains("animal.action 11", Run.Output.ToString());
         Assert.True(P.transform.position.y < -1);
-        var x = P.transform.position.x;
-        Run.Do("stick 0 0", "wait 0.5");
-        Assert.True(A<SwimAbility>().active && P.transform.position.x > x + 1);  // the forward hold
+        x = P.transform.position.x;
+        Run.Do("stick 0 0", "wait 1");
+        Assert.True(A<SwimAbility>().active);
+        Assert.InRange(P.transform.position.x - x, 1.5f, 2.5f);  // the forward hold, at its moveSpeed 2
         // The bank's side under water stops the diver at x 40 (body radius 0.4), still in the lake.
-        Run.Do("wait 3.5");
+        Run.Do("wait 6");
         Assert.True(A<SwimAbility>().active && P.transform.position.y < -1);
         Assert.InRange(P.transform.position.x, 39.5f, 39.61f);
         // Up the bank: out of the water it walks on the shore.

@@ -77,6 +77,13 @@ public class NeedsTests
         Assert.Equal(100, P<Health>().Value, 0);
         Assert.InRange(P<Sleepinness>().Value, 99, 100);
         Assert.True(P<MoveAbility>().active);
+        // Woken, each hurt splashes blood once, as before the sleep.
+        int hits = 0;
+        P<Health>().Damaged += (s, h, m) => hits++;
+        P<Satiety>().Value = 0;
+        Run.Do("wait 1");
+        Assert.True(hits > 0);
+        Assert.Equal(hits, Bloods());
     }
 
     [Fact]

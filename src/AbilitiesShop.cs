@@ -96,6 +96,7 @@ public class AbilitiesShop : ShopPanel {
 		if(ss == null)
 		{			
 			Debug.LogError("Магазин скинов не инициализировался!", this);
+			ss = ShopController.Instance.skinsShop;
 		}
 		
 		selectedSkin = ss.selectedSkin;
@@ -248,9 +249,12 @@ public class AbilitiesShop : ShopPanel {
 				
 				booster.bought = PlayerPrefs.GetInt(name + "_bought") != 0;
 				
-				// An unbought booster stays deactivated by this shop.
+				// An unbought booster is deactivated by this shop; a bought one is released, as the
+				// skin loaded before may not have owned it.
 				if(!booster.bought)
 					booster.ability.AddDeactivator(this);
+				else
+					booster.ability.RemoveDeactivator(this);
 				
 			}
 			catch(System.Exception e)
@@ -282,9 +286,9 @@ public class AbilitiesShop : ShopPanel {
 			UpgradableAbility upgradable = upgradableAbilities[index];
 			Ability a = upgradable.ability;
 			
-			// The cap is skin.maxValue with baseUpgrade, otherwise the number of prices. The
+			// The cap is skin.maxValue with baseUpgrade, but never past the number of prices. The
 			// current level indexes the next price, so level 2 costs levelsPrices[2].
-			if(a.level < (baseUpgrade? skin.maxValue : upgradable.levelsPrices.Length))
+			if(a.level < (baseUpgrade? Mathf.Min(skin.maxValue, upgradable.levelsPrices.Length) : upgradable.levelsPrices.Length))
 			{
 				int newLevel = a.level;
 				// The level rises and is saved only when the purchase succeeds.
@@ -348,7 +352,7 @@ public class AbilitiesShop : ShopPanel {
 			
 			// At the cap, the buy button and price are hidden. Otherwise the next level's price is
 			// shown.
-			if(ability.level >= (baseUpgrade? skin.maxValue : baseAbility.levelsPrices.Length))
+			if(ability.level >= (baseUpgrade? Mathf.Min(skin.maxValue, baseAbility.levelsPrices.Length) : baseAbility.levelsPrices.Length))
 			{
 				baseAbility.buyButton.SetActive(false);
 				baseAbility.priceText.gameObject.SetActive(false);

@@ -9,7 +9,8 @@ using UnityEngine;
 public class Age : ScriptableObject {
     [SerializeField]
     List<string> abilitiesTypesToDeactivate;
-    List<string> abilitiesTypesToActivate;
+    [SerializeField]
+    List<string> abilitiesTypesToActivate = new List<string>();
 
     [SerializeField]
     Material[] uniqueMaterials;
@@ -51,11 +52,10 @@ public class Age : ScriptableObject {
     }
 
     /// <summary>
-    /// Built from the deactivate list, so callers get the same type names as
-    /// AbilitiesTypesToDeactivate.
+    /// A fresh copy of the activate list, as AbilitiesTypesToDeactivate is of its own.
     /// </summary>
     public List<string> AbilitiesTypesToActivate {
-        get { return new List<string>(abilitiesTypesToDeactivate); }
+        get { return new List<string>(abilitiesTypesToActivate); }
     }
 
     public float StatsMultiplier {

@@ -16,9 +16,9 @@ public class MapMarkCreater : MonoBehaviour
         else
         {
             GameObject mapMark = GamePrefabs.Prefabs.mapMark;
-            // This branch also runs when MapController.Instance is null, and then reading
-            // cameraHeight throws.
-            GameObject localMapMark = Instantiate(mapMark, transform.position.XZ(MapController.Instance.cameraHeight), mapMark.transform.rotation);
+            // This branch also runs when MapController.Instance is null; the mark then stays at
+            // this object's own height.
+            GameObject localMapMark = Instantiate(mapMark, MapController.Instance != null ? transform.position.XZ(MapController.Instance.cameraHeight) : transform.position, mapMark.transform.rotation);
             localMapMark.transform.SetParent(this.transform);
 
             Renderer mapMarkMesh = localMapMark.GetComponentInChildren<Renderer>();

@@ -94,9 +94,10 @@ public class MissionManager : MonoBehaviour
 
     public void NextMission()
     {
-        // The next level comes from saved prefs, not currentLevel. Wrapping past the last mission
-        // raises difficulty by one, capped at maxDifficulty (3 stays 3).
-        int level = PlayerPrefs.GetInt("currentLevel") + 1;
+        // The next level follows currentLevel, which the selected age may have set over the saved
+        // one. Wrapping past the last mission raises difficulty by one, capped at maxDifficulty
+        // (3 stays 3).
+        int level = this.currentLevel + 1;
 
         if (level >= this.levels.Length)
         {
@@ -108,6 +109,7 @@ public class MissionManager : MonoBehaviour
         this.currentMission.gameObject.SetActive(false);
         this.levels[level].gameObject.SetActive(true);
         this.currentMission = this.levels[level];
+        this.currentLevel = level;
         this.currentMission.Initialize();
         this.currentMission.Activate();
         PlayerPrefs.SetInt("currentLevel", level);

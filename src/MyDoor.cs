@@ -24,7 +24,7 @@ public class MyDoor : MonoBehaviour
 
     private void Start()
     {
-        originRotation = transform.rotation;
+        originRotation = transform.localRotation;
         // The target adds direction × openAngle degrees around Y; direction -1 swings the other
         // way.
         targetRotation = Quaternion.Euler(transform.localEulerAngles + direction * rotationVector * openAngle);
@@ -76,7 +76,9 @@ public class MyDoor : MonoBehaviour
 
 
         // The close countdown runs only while fully open with nobody inside. Re-entry pauses the
-        // timer without resetting it.
+        // timer without resetting it. Objects destroyed or turned off inside send no exit, so they
+        // are dropped here.
+        objectsList.RemoveAll(o => o == null || !o.activeInHierarchy);
         if (openProgress >= 1f && objectsList.Count <= 0)
         {
             time -= Time.deltaTime;

@@ -57,9 +57,9 @@ public class SmoothFollow : MonoBehaviour
             transform.position = targetPosition;
 
             // Ratio 0 at wallClipStartPos and 1 at the target, blending rotation from one to the
-            // other as the camera is pushed in.
-            float distRatio = (transform.position - wallClipStartPos.position).magnitude / (wallClipStartPos.position - target.position).magnitude;
-            Quaternion targetRotation = Quaternion.Lerp(wallClipStartPos.rotation, target.rotation, distRatio);
+            // other as the camera is pushed in; without a wallClipStartPos the target's rotation is used.
+            float distRatio = wallClipStartPos ? (transform.position - wallClipStartPos.position).magnitude / (wallClipStartPos.position - target.position).magnitude : 1;
+            Quaternion targetRotation = wallClipStartPos ? Quaternion.Lerp(wallClipStartPos.rotation, target.rotation, distRatio) : target.rotation;
             transform.rotation = Quaternion.Lerp(transform.rotation, targetRotation, Time.deltaTime * rotationDamping);
         }
 

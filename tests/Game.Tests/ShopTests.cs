@@ -79,6 +79,14 @@ public class ShopTests
     }
 
     [Fact]
+    public void ASkinThatOwnsTheBoosterTurnsItOnWhenSwitchedTo()
+    {
+        Run.Start(prefs: Prefs(("Ability_SummonGhostAbility_skin1_bought", 1)));
+        Run.Do("click ShopButton", "click SkinsTab", "click SkinButton1", "click CloseShopButton");
+        Assert.Contains("(Clone) (Ally)", Run.Do("click GrowButton", "click GrowButton", "wait 0.5", "screen"));
+    }
+
+    [Fact]
     public void EatingAndKillsPayTheirBalanceRewardsAndTheMoneyIsKeptButAnUnknownRewardPaysNothing()
     {
         var prefs = Run.Start();

@@ -46,10 +46,11 @@ public class ChildAbility : PassiveAbility
             parentPathFindAbility = parentFemale.GetAbility<PathFindAbility>();
             parentPathFindAbility.SetTarget(this,transform);
         }
-        // Without a home no run target is made, and Act returns early.
+        // Without a home no run target is made, and Act returns early; a later call reuses it.
         if (home != null)
         {
-            runTargetTransform = new GameObject("childRunTarget").transform;
+            if (runTargetTransform == null)
+                runTargetTransform = new GameObject("childRunTarget").transform;
             runTargetTransform.position = home.SpawnObjectsPosition;
         }
     }
@@ -71,8 +72,8 @@ public class ChildAbility : PassiveAbility
     }
 
     /// <summary>
-    /// AbilityStart runs again, e.g. after home or parent are set; every call adds deactivators and
-    /// creates a new run target.
+    /// AbilityStart runs again, e.g. after home or parent are set; the mother's deactivators and the
+    /// run target are kept, not added again.
     /// </summary>
     public void ForceStart()
     {

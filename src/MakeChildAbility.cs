@@ -47,8 +47,8 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
     public override void Act()
     {
         base.Act();
-        var list = getAllysAbility.allies;
-        // This changes the shared allies list in place, not a copy.
+        // A copy, so the flagged allies and active children stay in the shared allies list.
+        var list = new List<AllyAbility>(getAllysAbility.allies);
         list.RemoveAll(o => o.iFuckedWithYou || (o.GetAbility<ChildAbility>() != null && o.GetAbility<ChildAbility>().active));
 
         var female = list.RandomItem();
@@ -99,7 +99,8 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
 
     IEnumerator MakeChildCoroutine(AllyAbility female)
     {
-        // Blocks this ability from starting again while the ritual coroutine is running.
+        // Blocks this ability from starting again until the young grow up or all of them starve
+        // (ParentAbility lifts it).
         AddDeactivator(this);
 
         // задать стартовую позицию самке на доме

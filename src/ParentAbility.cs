@@ -136,6 +136,7 @@ public class ParentAbility : Ability {
         childAge.Set(growUpAge, false);
         childs.Remove(grownChild);
         PlayerPrefs.SetInt("childsCount", childs.Count);
+        grownChild.GetAbility<Health>().Death -= OnChildDies;
 
         GrownChild newGrownChild = new GrownChild(grownChild, grownChild.animal.animalTransform.position);
 
@@ -155,6 +156,7 @@ public class ParentAbility : Ability {
     public void OnChildBecomeAlly(AllyAbility ally)
     {
         // A grown child that has become an ally is no longer saved as a separate grown child.
+        ally.BecameAlly -= OnChildBecomeAlly;
         grownChilds.RemoveAll(o => o.child.animal == (Animal)ally.animal);
         SaveGrownChilds();
     }

@@ -34,8 +34,8 @@ public class SpawnAlliesAbility : ActiveAbility
     {
         base.Update();
 
-        // The check uses <=, so one more spawn is still allowed while spawned equals MaxAllies.
-        if (spawnStat.Value == spawnStat.maxValue && sizeOfPackAbility.spawned <= sizeOfPackAbility.MaxAllies)
+        // No spawn is allowed once spawned reaches MaxAllies.
+        if (spawnStat.Value == spawnStat.maxValue && sizeOfPackAbility.spawned < sizeOfPackAbility.MaxAllies)
         {
             AddActivator(this);
         }
@@ -62,7 +62,7 @@ public class SpawnAlliesAbility : ActiveAbility
     public override void AnimalOnTriggerStay(Collider col)
     {
         var spawner = col.GetComponent<AlliesSpawner>();
-        if (spawner != null && spawner.parentAnimal == animal && sizeOfPackAbility.spawned <= sizeOfPackAbility.MaxAllies)
+        if (spawner != null && spawner.parentAnimal == animal && sizeOfPackAbility.spawned < sizeOfPackAbility.MaxAllies)
         {
             // Progress grows by 0.1 per second, so the player must stay in the trigger for about
             // 10 seconds.

@@ -126,6 +126,16 @@ public class PackTests
     }
 
     [Fact]
+    public void AFullPackSpawnsNoMoreAllies()
+    {
+        Run.Start(angry: true);
+        var pack = Player.Instance.GetAbility<SizeOfPackAbility>();
+        for (int i = 0; i <= pack.MaxAllies; i++) Run.Do("wait 10.5", "click SpawnAlliesButton");
+        Assert.Contains("no button SpawnAlliesButton", Run.Do("wait 12", "click SpawnAlliesButton"));
+        Assert.Equal(pack.MaxAllies, UnityEngine.Object.FindObjectsOfType<Animal>().Count(a => a.name == "Wolf(Clone)"));
+    }
+
+    [Fact]
     public void ADeadSpawnedAllyFreesExactlyOnePlaceInThePack()
     {
         Run.Start(angry: true);
@@ -155,6 +165,19 @@ public class PackTests
         Assert.Contains("Game reward: makeChild (50)", Run.Output.ToString());
         Assert.Single(Player.Instance.GetAbility<ParentAbility>().childs);
         Assert.Equal(("1", "0"), (Pref(prefs, "childsCount"), Pref(prefs, "alliesCount")));
+    }
+
+    [Fact]
+    public void AnAllyThatCannotBreedStaysInTheSavedGroupAfterTheRitual()
+    {
+        var prefs = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N") + ".prefs");
+        File.WriteAllLines(prefs, new[] { "i\talliesCount\t2", "s\tally_0_name\tWolf", "i\tally_0_canMakeChild\t0", "s\tally_1_name\tWolf", "i\tally_1_canMakeChild\t1" });
+        Run.Start(prefs: prefs);
+        GoTo(() => new Vector3(-10, 0, 0), 1);
+        Run.Do("click MakeChildButton", "wait 7.5");
+        Assert.Equal(("1", "0"), (Pref(prefs, "alliesCount"), Pref(prefs, "ally_0_canMakeChild")));
+        Run.Start(prefs: prefs);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Animal>(), a => a.name == "Wolf(Clone)");
     }
 
     [Fact]
@@ -201,6 +224,9 @@ public class PackTests
         var cubs = UnityEngine.Object.FindObjectsOfType<Animal>().Where(a => a.name == "WolfCub(Clone)").ToList();
         Assert.Equal(2, cubs.Count);
         Assert.All(cubs, c => Assert.Equal(Animal.Side.Ally, c.side));
+        Assert.All(cubs, c => Assert.InRange(Vector3.Distance(c.transform.position, Player.Instance.transform.position), 0, 3));
+        // They follow the parent.
+        Run.Do("stick 0 1", "wait 4", "stick 0 0", "wait 6");
         Assert.All(cubs, c => Assert.InRange(Vector3.Distance(c.transform.position, Player.Instance.transform.position), 0, 3));
     }
 

@@ -156,8 +156,8 @@ public class AgressiveAbility : PassiveAbility, IItemChecker {
             pathFinder.targetReached = false;
         }
         var otherAnimal = item.GetComponent<Animal>();
-        if (otherAnimal != null) {
-            otherAnimals.Remove(otherAnimal);
+        if (otherAnimal != null && otherAnimals.Remove(otherAnimal)) {
+            otherAnimal.GetAbility<Health>().Death -= RecheckAnimals;
         }
     }
 }

@@ -12,8 +12,8 @@ public class BreakAbility:Ability {
         // просто буду вликаться на OnCollisionEnter 
         attackAbility=GetAbility<AttackAbility>();
         if (breakOnAttack && attackAbility!=null) {
-            // Subscribed here and again in OnActivate, so one attack can raise OnAttack more than
-            // once.
+            // OnActivate drops this subscription before adding its own, so one attack raises
+            // OnAttack once.
             attackAbility.Attack+=OnAttack;
         }
         longJump=GetAbility<LongJumpAbility>();
@@ -22,6 +22,7 @@ public class BreakAbility:Ability {
     protected override void OnActivate() {
         base.OnActivate();
         if (breakOnAttack && attackAbility!=null) {
+            attackAbility.Attack-=OnAttack;
             attackAbility.Attack+=OnAttack;
         }
     }
@@ -54,8 +55,8 @@ public class BreakAbility:Ability {
 
     public override void AnimalOnCollisionEnter(Collision col) {
         // Breaking on contact happens only during a long jump, with a fixed strength of 1;
-        // longJump must exist or this throws.
-        if (longJump.active) {
+        // without a long jump ability nothing breaks on contact.
+        if (longJump!=null && longJump.active) {
             var breakeable=col.gameObject.GetComponent<Breakeable>();
             if (breakeable!=null) {
                 breakeable.Break(col.relativeVelocity,1);
@@ -64,7 +65,7 @@ public class BreakAbility:Ability {
     }
 
     public override void AnimalOnControllerColliderHit(ControllerColliderHit hit) {
-        if (longJump.active) {
+        if (longJump!=null && longJump.active) {
             var breakeable=hit.gameObject.GetComponent<Breakeable>();
             if (breakeable!=null) {
                 breakeable.Break(hit.moveDirection,1);

@@ -128,8 +128,9 @@ public class EatAbility:ActiveAbility,IItemChecker {
                 }
             }
             AddActivator(food);
-            // Unsubscribed in UncheckItem, so the food must pass through it before being checked
-            // again.
+            // Held food stays subscribed after leaving the trigger, so an earlier subscription is
+            // dropped first and the food is subscribed once.
+            food.Destroyed-=OnDestroyFood;
             food.Destroyed+=OnDestroyFood;
         }
     }
@@ -138,13 +139,12 @@ public class EatAbility:ActiveAbility,IItemChecker {
         var food=item.GetComponent<Food>();
 
         if (food!=null) {
-            food.Destroyed-=OnDestroyFood;
-
             // Food held in the mouth and not yet fully eaten stays an activator after leaving the
-            // trigger.
+            // trigger, and stays subscribed so its destruction still removes it.
             if (grabAbility!=null && grabAbility.foodInMouth==food && food.progress<1) {
                 return;
             }
+            food.Destroyed-=OnDestroyFood;
 
             // EndEating fires only when the food being eaten is removed.
             if (RemoveActivator(food) && food==currentFood) {

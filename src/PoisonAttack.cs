@@ -124,6 +124,7 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
             // duration 10 and poisoned at t=3, damage stops after t=13.
             if ((poisonedHealths[i].health == null) || (poisonedHealths[i].startTime + poisonDuration < Time.time))
             {
+                poisonedHealths[i].health.Death -= OnAnimalDies;
                 poisonedHealths.RemoveAt(i);
                 i--;
             }

@@ -64,8 +64,8 @@ public class SleepAbility : ActiveAbility, IItemChecker
     }
 
     /// <summary>
-    /// Called every tick by Sleepinness while wakefulness is low. Any running sleep coroutine is
-    /// stopped first so repeated calls restart it instead of stacking several.
+    /// Called every tick by Sleepinness while wakefulness is low. A running forced sleep is left
+    /// to finish, so repeated calls neither restart it nor stack several.
     /// </summary>
     public void ForcedSleep()
     {
@@ -73,7 +73,7 @@ public class SleepAbility : ActiveAbility, IItemChecker
 
         if (sleepCoroutine != null)
         {
-            StopCoroutine(sleepCoroutine);
+            return;
         }
 
         AnalyticsPack.Analytics.Instance.events.animal.Action(EventAnimal.ActionType.sleepiness);
@@ -153,5 +153,6 @@ public class SleepAbility : ActiveAbility, IItemChecker
         sleepiness.Regen(sleepinnessRegen);
 
         RemoveActivator(this);
+        sleepCoroutine = null;
     }
 }

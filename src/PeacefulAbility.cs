@@ -27,7 +27,7 @@ public class PeacefulAbility : PassiveAbility
     {
         base.Act();
         // Any lost health makes the animal always roam to target points instead of standing.
-        if(Random.value > standPossibility && health.Value == health.maxValue)
+        if(Random.value < standPossibility && health.Value == health.maxValue)
             pathFinder.SetTarget(this,animal.animalTransform);
         else {
             pathFinder.SetTarget(this,BotManager.Instance.GetTargetPoint(animal as Bot));

@@ -51,8 +51,8 @@ public class Sleepinness : StatAbility
             }
             else
             {
-                // This runs every tick while Value stays low, so each call restarts the sleep
-                // coroutine.
+                // This runs every tick while Value stays low; a forced sleep already running is left
+                // to finish.
                 sleepAbility.ForcedSleep();
             }
         }

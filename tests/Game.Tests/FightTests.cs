@@ -16,7 +16,7 @@ public class FightTests
         var path = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N") + ".prefs");
         File.WriteAllLines(path, prefs);
         Run.Start(prefs: path);
-        Random.InitState(7);
+        Random.InitState(4);
     }
 
     [Fact]

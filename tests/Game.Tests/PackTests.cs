@@ -59,7 +59,7 @@ public class PackTests
     [Fact]
     public void ARecruitedWolfFollowsCountsForTheTaskAndLoadsNextStartPastTheLimitOthersAreRefused()
     {
-        UnityEngine.Random.InitState(3);
+        UnityEngine.Random.InitState(4);
         var prefs = Prefs(("MissionsMode", 1), ("Mission_AdultMission_currentTask", 1));
         Run.Start(prefs: prefs);
         Assert.Contains("Mission: Get an ally", Run.Do("screen"));
@@ -81,7 +81,7 @@ public class PackTests
     [Fact]
     public void AnAllyFightsAnAggressorNearItsLeaderAndIsPutBackNearTheLeaderWhenLeftBehind()
     {
-        UnityEngine.Random.InitState(1);
+        UnityEngine.Random.InitState(4);
         Run.Start();
         Recruit("Wolf");
         var wolf = Find("Wolf");

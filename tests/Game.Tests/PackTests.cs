@@ -170,8 +170,8 @@ public class PackTests
     [Fact]
     public void AnAllyThatCannotBreedStaysInTheSavedGroupAfterTheRitual()
     {
-        var prefs = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N") + ".prefs");
-        File.WriteAllLines(prefs, new[] { "i\talliesCount\t2", "s\tally_0_name\tWolf", "i\tally_0_canMakeChild\t0", "s\tally_1_name\tWolf", "i\tally_1_canMakeChild\t1" });
+        var prefs = Prefs(("alliesCount", 2), ("ally_0_canMakeChild", 0), ("ally_1_canMakeChild", 1));
+        File.AppendAllLines(prefs, new[] { "s\tally_0_name\tWolf", "s\tally_1_name\tWolf" });
         Run.Start(prefs: prefs);
         GoTo(() => new Vector3(-10, 0, 0), 1);
         Run.Do("click MakeChildButton", "wait 7.5");

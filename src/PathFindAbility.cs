@@ -367,9 +367,11 @@ public class PathFindAbility : Ability
                 OnTargetReached();
             }
 
+            // No forward speed; Update turns the body by the sideways part of targetDirection,
+            // which then points at the target itself.
             if ( target != null && needToLookAtTarget )
             {
-                return new Vector3(0,Vector3.Angle(targetPoint,target.position));
+                this.targetDirection = (target.position - currentPosition).XZ();
             }
 			
             return Vector3.zero;

@@ -184,11 +184,16 @@ public class MovingTests
         fly.abilitiesToDeactivate = new List<Ability>(); fly.moveSounds = new AudioClip[0];
         var wolf = Object.Instantiate(template, new Vector3(-5, 0, -5), Quaternion.identity);
         Run.Do("wait 0.5");
+        wolf.GetAbility<PeacefulAbility>().AddDeactivator(wolf);  // it chases nothing else
         wolf.GetAbility<PathFindAbility>().SetTarget(null, P.transform);
         Run.Do("wait 1");
         Assert.True(wolf.GetAbility<MoveAbility>().active);
         Run.Do("click FlyButton", "wait 1");
         Assert.True(wolf.GetAbility<FlyAbility>().active && !wolf.GetAbility<MoveAbility>().active);
+        // With no target it copies nobody.
+        wolf.GetAbility<PathFindAbility>().SetTarget(null, null);
+        Run.Do("wait 1", "click WalkButton", "wait 1");
+        Assert.True(wolf.GetAbility<FlyAbility>().active && P.GetAbility<MoveAbility>().active);
     }
 
     [Fact]

@@ -102,6 +102,7 @@ public class NeedsTests
     [Fact]
     public void HungerAndThirstDrainAndHurtAtZero()
     {
+        Random.InitState(1);  // the hyena keeps away
         Run.Start();
         Run.Do("wait 20");
         Assert.InRange(P<Satiety>().Value, 88.5f, 89.5f);  // -0.5 per second, 22 s since the start

@@ -41,7 +41,7 @@ public class PathFindAbility : Ability
     public bool closestOnPathCheck = true;
 
     /// <summary>
-    /// Never set in the shown code, so it stays 0 unless a subclass changes it.
+    /// Never set here, so it stays 0 unless a subclass changes it.
     /// </summary>
     protected float minMoveScale;
 

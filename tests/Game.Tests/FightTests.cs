@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Fighting, the other animals and the cars, played from the start (issue 7).</summary>
+/// <summary>Fighting, the other animals and the cars, played from the start.</summary>
 public class FightTests
 {
     static Bot B(string name) => Run.Find<Bot>(name);

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
 using Xunit;
 
-/// <summary>The player's needs and actions (issue 5), played through the typed commands.</summary>
+/// <summary>The player's needs and actions, played through the typed commands.</summary>
 public class NeedsTests
 {
     static T P<T>() where T : Ability => Player.Instance.GetAbility<T>();

@@ -71,9 +71,8 @@ public class AdsControl : MonoBehaviour
         startUnscaledTime = Time.unscaledTime;
         playerHealth = Player.Instance.GetAbility<Health>();
 
-        var health = Player.Instance.GetAbility<Health>();
-        health.Damaged += OnPlayerDamaged;
-        health.Death += OnPlayerDeath;
+        playerHealth.Damaged += OnPlayerDamaged;
+        playerHealth.Death += OnPlayerDeath;
     }
 
     private void OnPlayerDeath(Health health, string source)

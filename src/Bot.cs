@@ -73,7 +73,7 @@ public class Bot : Animal
             {
                 var color = isBuyedAlly ? Color.green : Color.yellow;
                 var mapMarkPrefab = GamePrefabs.Prefabs.mapMark;
-                mapMark = Instantiate(mapMarkPrefab, transform.position.XZ(MapController.Instance.cameraHeight), mapMarkPrefab.transform.rotation) as GameObject;
+                mapMark = Instantiate(mapMarkPrefab, transform.position.XZ(MapController.Instance.cameraHeight), mapMarkPrefab.transform.rotation);
                 mapMark.transform.SetParent(GameManager.Instance.mapMarksContainer);
                 var renderer = mapMark.GetComponentInChildren<Renderer>();
                 // Renderer.material returns a per-renderer copy, so recolouring leaves the prefab
@@ -94,7 +94,7 @@ public class Bot : Animal
                 else
                 {
                     var mapMarkPrefab = GamePrefabs.Prefabs.mapMark;
-                    mapMark = Instantiate(mapMarkPrefab, transform.position.XZ(MapController.Instance.cameraHeight), mapMarkPrefab.transform.rotation) as GameObject;
+                    mapMark = Instantiate(mapMarkPrefab, transform.position.XZ(MapController.Instance.cameraHeight), mapMarkPrefab.transform.rotation);
                     mapMark.transform.parent = GameManager.Instance.mapMarksContainer;
                     var renderer = mapMark.GetComponentInChildren<Renderer>();
                     var currentMarkMaterial = renderer.material;

@@ -173,12 +173,10 @@ public class CarMove : MoveAbility
     {
         // With no previous point, the segment starts at the car itself.
         Vector3 lastDestPosition = (lastDestination == null) ? transform.position : lastDestination.transform.position;
-        Vector3 direction = destination.transform.position - lastDestPosition;
 
         Vector3 targetPoint = CalculateTargetPoint ( transform.position, lastDestPosition, destination.transform.position );
-        direction = targetPoint - transform.position;
+        Vector3 direction = targetPoint - transform.position;
         direction.y = 0;
-        float speed = direction.magnitude;
 
         float distToEnd = (transform.position - destination.transform.position).XZ ().magnitude;
 
@@ -243,7 +241,6 @@ public class CarMove : MoveAbility
         var sqrLength = lineDirection.sqrMagnitude;
         if ( sqrLength <= 0.000001)
         { return 0F;}
-        var closestPoint = Vector3.Dot (point-lineStart, lineDirection) / sqrLength;
-        return (closestPoint);
+        return Vector3.Dot (point-lineStart, lineDirection) / sqrLength;
     }
 }

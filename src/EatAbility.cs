@@ -58,10 +58,9 @@ public class EatAbility:ActiveAbility,IItemChecker {
                 animator.SetBool("eating",true);
             });
 
-            float eaten=0;
             // Eat is given the fraction for this frame: with eatTime 3.5, that is 1/3.5 of the
             // food per second, so a full food takes about 3.5 s.
-            eaten=currentFood.Eat(this,1/eatTime*Time.deltaTime);
+            float eaten=currentFood.Eat(this,1/eatTime*Time.deltaTime);
             if (eaten>0) {
                 UIController.Instance.ShowProgress(buttonSprite,currentFood.progress);
 

@@ -269,16 +269,14 @@ public class FlyAbility : BaseMoveAbility, IItemChecker
 
 	protected override void CastPlayerJoystick()
 	{
-		var p = Player.Instance.Joystick;
-		moveDirection = new Vector3(p.x, p.y, p.z);
+		moveDirection = Player.Instance.Joystick;
 	}
 
 	protected override void CastBotMovement()
 	{
 		if (pathFindAbility.active)
 		{
-			var p = pathFindAbility.moveDirection;
-			moveDirection = p;
+			moveDirection = pathFindAbility.moveDirection;
 		}
 		
 		if ((animal as Bot).mustLookOnTarget && pathFindAbility.TargetReached && pathFindAbility.target != null)

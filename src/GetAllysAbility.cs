@@ -48,9 +48,8 @@ public class GetAllysAbility : ActiveAbility, IItemChecker
 		tempAnimal.GetAbility<PathFindAbility>().canSearch = true;
 		AllyAbility ally = tempAnimal.GetAbility<AllyAbility>();
 
-		int intCanMakeChild = PlayerPrefs.GetInt("ally_" + i + "_canMakeChild");
 		// Saved as 1 when a child can still be made; 0 or a missing key means it cannot.
-		bool canMakeChild = (intCanMakeChild == 0) ? false : true;
+		bool canMakeChild = PlayerPrefs.GetInt("ally_" + i + "_canMakeChild") != 0;
 		ally.iFuckedWithYou = !canMakeChild;
 
 		LoadCustomizes(i, tempAnimal);
@@ -68,9 +67,8 @@ public class GetAllysAbility : ActiveAbility, IItemChecker
 		// An unknown saved name falls back to a random ally prefab.
 		if (prefab == null) prefab = GamePrefabs.Prefabs.allies.RandomItem();
 
-		Animal tempAnimal = (Animal)Instantiate(prefab, animal.animalTransform.position.RandomizeXZ(4, 6) + Vector3.up,
-		                                        animal.animalTransform.rotation);
-		return tempAnimal;
+		return Instantiate(prefab, animal.animalTransform.position.RandomizeXZ(4, 6) + Vector3.up,
+		                   animal.animalTransform.rotation);
 	}
 
 	private static void LoadCustomizes(int i, Animal tempAnimal)

@@ -139,7 +139,7 @@ public class HeatVisionAbility : ActiveAbility
                 CustomizeMaterialAbility customMaterial = bot.GetAbility<CustomizeMaterialAbility>();
                 if (customMaterial != null && bot.GetAbility<Health>().Value > 0)
                 {
-                    bot.GetAbility<CustomizeMaterialAbility>().SetSelectedMaterial();
+                    customMaterial.SetSelectedMaterial();
                 }
             }
         }

@@ -104,7 +104,7 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
         AddDeactivator(this);
 
         // задать стартовую позицию самке на доме
-        female.animal.animalTransform.transform.position = home.SpawnObjectsPosition;
+        female.animal.animalTransform.position = home.SpawnObjectsPosition;
 
         // повернуть животного в сторону самку
         animal.animalTransform.LookAt(female.transform.position.XZ(animal.animalTransform.position));
@@ -115,7 +115,7 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
         female.AddDeactivator(this);
 
         // проиграть анимацию ритуала
-        Destroy(Instantiate(Prefabs.makeChildParticles, female.animal.animalTransform.transform.position, Prefabs.makeChildParticles.transform.rotation), 5);
+        Destroy(Instantiate(Prefabs.makeChildParticles, female.animal.animalTransform.position, Prefabs.makeChildParticles.transform.rotation), 5);
 
         // ждать окончания проигрывания анимации
         var tempTimer = Time.time + 2;
@@ -186,7 +186,7 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
         else
         {
             for (int i = 0; i < childsPerBirth; i++)
-                MakeChild(female, animal.animalTransform.transform.position.RandomizeXZ(spawnRadius) + 0.1f * Vector3.up);
+                MakeChild(female, animal.animalTransform.position.RandomizeXZ(spawnRadius) + 0.1f * Vector3.up);
         }
 
         // убираем самку
@@ -211,7 +211,7 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
 
     void SpawnEgg()
     {
-        GameObject egg = Instantiate(Prefabs.egg, (!home ? animal.animalTransform.transform.position.RandomizeXZ(spawnRadius) : home.SpawnObjectsPosition.RandomizeXZ(spawnRadius)) + 0.1f * Vector3.up, Quaternion.identity);
+        GameObject egg = Instantiate(Prefabs.egg, (!home ? animal.animalTransform.position.RandomizeXZ(spawnRadius) : home.SpawnObjectsPosition.RandomizeXZ(spawnRadius)) + 0.1f * Vector3.up, Quaternion.identity);
 
         eggs.Add(egg);
     }

@@ -161,7 +161,7 @@ public class MapLegendController : MonoBehaviour
         {
             Vector3 mapMarkPos;
             mapMarkPos = new Vector3(targetPos.position.x, 0, targetPos.position.z);
-            GameObject newMapMark = (GameObject)Instantiate(currentMapPanel.MapMarkTemplate, mapMarkPos + new Vector3(0, height, 0), Quaternion.identity);
+            GameObject newMapMark = Instantiate(currentMapPanel.MapMarkTemplate, mapMarkPos + new Vector3(0, height, 0), Quaternion.identity);
             if (MapMarksContainer != null)
             {
                 newMapMark.transform.SetParent(MapMarksContainer);

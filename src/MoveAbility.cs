@@ -40,7 +40,6 @@ public class MoveAbility : BaseMoveAbility
 				ray.direction = Vector3.down;
 				if (Physics.Raycast(ray, out hit, 10, layerMask, QueryTriggerInteraction.Ignore))
 				{
-					var s = Vector3.Lerp(animal.animalTransform.up, hit.normal, Time.deltaTime * 8);
 					Vector3 t = Vector3.Lerp(animal.animalTransform.forward, Vector3.Cross(animal.animalTransform.right, hit.normal), Time.deltaTime * 8);
 					t.y = Mathf.Min(t.y, maxUpCoefficient);
 					animal.animalTransform.LookAt(animal.animalTransform.position + t, Vector3.up);
@@ -60,8 +59,7 @@ public class MoveAbility : BaseMoveAbility
 		// The bot stands still once the target is reached or path finding is off.
 		if (pathFindAbility.active && !pathFindAbility.TargetReached)
 		{
-			var pathMove = pathFindAbility.moveDirection;
-			moveDirection = pathMove.XZ();
+			moveDirection = pathFindAbility.moveDirection.XZ();
 		}
 		else
 			moveDirection = Vector3.zero;

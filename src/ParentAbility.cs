@@ -85,7 +85,6 @@ public class ParentAbility : Ability {
     {
         childs.Add(child);
         PlayerPrefs.SetInt("childsCount", childs.Count);
-        AgeAbility ageAbility = child.GetAbility<AgeAbility>();
 
         Health childHealth = child.GetAbility<Health>();
         childHealth.Death += OnChildDies;
@@ -157,7 +156,7 @@ public class ParentAbility : Ability {
     {
         // A grown child that has become an ally is no longer saved as a separate grown child.
         ally.BecameAlly -= OnChildBecomeAlly;
-        grownChilds.RemoveAll(o => o.child.animal == (Animal)ally.animal);
+        grownChilds.RemoveAll(o => o.child.animal == ally.animal);
         SaveGrownChilds();
     }
 

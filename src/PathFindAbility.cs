@@ -151,8 +151,7 @@ public class PathFindAbility : Ability
         {
             // The wait comes from TrySearchPath: repathRate after a search, else the time left,
             // never below 0.
-            float v = TrySearchPath();
-            yield return new WaitForSeconds(v);
+            yield return new WaitForSeconds(TrySearchPath());
         }
     }
 
@@ -341,11 +340,9 @@ public class PathFindAbility : Ability
             }
         }
 
-        Vector3 dir = vPath[currentWaypointIndex] - vPath[currentWaypointIndex - 1];
         Vector3 targetPoint = CalculateTargetPoint(currentPosition, vPath[currentWaypointIndex - 1], vPath[currentWaypointIndex]);
-        dir = targetPoint - currentPosition;
+        Vector3 dir = targetPoint - currentPosition;
         dir.y = 0;
-        float targetDist = dir.magnitude;
 
         float distanceFromTransformToTarget = (tr.position.XZ()-target.position.XZ()).magnitude;
         float distanceFromTargetToTargetReached = (targetReachedTransform.position.XZ() - target.position.XZ()).magnitude;
@@ -428,7 +425,7 @@ public class PathFindAbility : Ability
         if (magn == 0) return a;
 
         float closest = Mathf.Clamp01(VectorMath.ClosestPointOnLineFactor(a, b, p));
-        Vector3 point = (b - a) * Mathf.Clamp01(closest) + a;
+        Vector3 point = (b - a) * closest + a;
         float distance = (point - p).magnitude;
 
         // Aim is up to forwardLook ahead of the nearest point, less the distance to it, e.g. 1

@@ -52,7 +52,7 @@ public class PerfomanceChecker : MonoBehaviour
     {
         yield return new WaitForSeconds(3f);
 
-        float frames = Time.frameCount;
+        float frames;
         // Starting 10000 frames back makes the first difference at least 10000, so the first pass
         // never counts as slow.
         float lastFramesCount = Time.frameCount - 10000;

@@ -22,7 +22,7 @@ public class RagdollLoader : MonoBehaviour
 	/// </summary>
 	public Transform Load()
 	{
-		newModel = GameObject.Instantiate(ragdoll, transform.position, transform.rotation) as GameObject;
+		newModel = GameObject.Instantiate(ragdoll, transform.position, transform.rotation);
 		newModel.transform.parent = transform.parent;
 
 		Transform[] oldTransforms = GetComponentsInChildren<Transform>();

@@ -217,7 +217,7 @@ public class SwimAbility : BaseMoveAbility, IItemChecker {
 		if(!listenJoistic)
 			moveDirection = new Vector3(moveDir.x, moveDir.y, 1);
 		else
-			moveDirection = new Vector3(moveDir.x, moveDir.y, moveDir.z);
+			moveDirection = moveDir;
 	}
 
 

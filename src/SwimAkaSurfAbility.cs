@@ -186,9 +186,9 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 		if(euler.z > 180)
 			euler.z -= 360;
 		
-		// Turn input also rolls the body. The blend factor is refreshTime*1, slower than the *4
-		// used for underwater swimming.
-		euler = Vector3.Lerp(euler, (animal.animalTransform.eulerAngles.Y () - Vector3.right * moveDirection.y * rotateSpeed - Vector3.forward * moveDirection.x * rotateSpeed), refreshTime * 1);
+		// Turn input also rolls the body. The blend factor is refreshTime, slower than the
+		// refreshTime*4 used for underwater swimming.
+		euler = Vector3.Lerp(euler, (animal.animalTransform.eulerAngles.Y () - Vector3.right * moveDirection.y * rotateSpeed - Vector3.forward * moveDirection.x * rotateSpeed), refreshTime);
 
 		if(!countMoves)
 		{
@@ -274,9 +274,7 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 	
 	protected override void CastPlayerJoystick()
 	{
-		Vector3 moveDir = Player.Instance.Joystick;
-		
-		moveDirection = new Vector3(moveDir.x, moveDir.y, moveDir.z);
+		moveDirection = Player.Instance.Joystick;
 		
 	}
 	
@@ -288,11 +286,9 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 			// after.
 			float addictive = Mathf.Abs(moveDirection.y) > 0.3f? 0.3f : 0f;
 			
-			float value = Mathf.Lerp(animator.GetFloat("moveForward") - addictive, moveDirection.z + 0 , Time.deltaTime * 12f);
+			float value = Mathf.Lerp(animator.GetFloat("moveForward") - addictive, moveDirection.z, Time.deltaTime * 12f);
 			
-			float addictive2 = Mathf.Abs(moveDirection.y) > 0.3f? 0.3f : 0f;
-			
-			value += addictive2;
+			value += addictive;
 			
 			// Values within ±0.05 snap to 0 so the animator settles on idle. Any motion clears
 			// eating.

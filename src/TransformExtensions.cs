@@ -32,7 +32,6 @@ public static class TransformExtensions
     {
         var targetEulers = target.eulerAngles.ToAngles();
         var offsetEulers = offset.localEulerAngles.ToAngles();
-        var initialEulers = transform.eulerAngles.ToAngles();
         // Rotation is set first, so when offset is a child, the offset position read on the next
         // line already reflects the new rotation.
         transform.eulerAngles = targetEulers - offsetEulers;

@@ -158,7 +158,7 @@ public class WaterMaterialControl : MonoBehaviour
         {
             CameraDepthMode depthMode = Camera.main.GetComponent<CameraDepthMode>();
             if (depthMode != null)
-                Camera.main.GetComponent<CameraDepthMode>().RemoveDepthRequester(this);
+                depthMode.RemoveDepthRequester(this);
         }
     }
 
@@ -166,6 +166,6 @@ public class WaterMaterialControl : MonoBehaviour
     {
         CameraDepthMode depthMode = Camera.main.GetComponent<CameraDepthMode>();
         if (depthMode != null)
-            Camera.main.GetComponent<CameraDepthMode>().RemoveDepthRequester(this);
+            depthMode.RemoveDepthRequester(this);
     }
 }

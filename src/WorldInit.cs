@@ -54,7 +54,7 @@ public class WorldInit : MonoBehaviour
         {
             if (prefabs[i] != null)
             {
-                var obj = Instantiate(prefabs[i]) as GameObject;
+                Instantiate(prefabs[i]);
             }
         }
 
@@ -62,7 +62,7 @@ public class WorldInit : MonoBehaviour
         {
             if (!instantiatedObjects.Contains(dontDestroyOnLoadPrefabs[i]))
             {
-                var obj = Instantiate(dontDestroyOnLoadPrefabs[i]) as GameObject;
+                var obj = Instantiate(dontDestroyOnLoadPrefabs[i]);
                 DontDestroyOnLoad(obj);
                 instantiatedObjects.Add(dontDestroyOnLoadPrefabs[i]);
             }

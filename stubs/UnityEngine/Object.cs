@@ -171,7 +171,7 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             if (obj is GameObject g) g.DestroyTree(true);
-            else if (obj is Transform tr) Debug.LogError("Destroying the transform component is not permitted.");
+            else if (obj is Transform) Debug.LogError("Destroying the transform component is not permitted.");
             else if (obj is Component c) c.gameObject.DestroyComponent(c);
             else obj.destroyed = true;
         }

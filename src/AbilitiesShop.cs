@@ -174,9 +174,9 @@ public class AbilitiesShop : ShopPanel {
 					if(ability.ability == null)
 						ability.Awake();
 					
-					string name = AbilityName(ability, selectedSkin);
+					string abilityName = AbilityName(ability, selectedSkin);
 					
-					int level = PlayerPrefs.GetInt(name + "_level");                                                                           
+					int level = PlayerPrefs.GetInt(abilityName + "_level");                                                                           
 					ability.ability.level = level + skinLevelsBonus;	
 					ability.ability.UpdateLevel();
 					
@@ -245,9 +245,9 @@ public class AbilitiesShop : ShopPanel {
 		{
 			try
 			{
-				string name = AbilityName(booster, selectedSkin);
+				string abilityName = AbilityName(booster, selectedSkin);
 				
-				booster.bought = PlayerPrefs.GetInt(name + "_bought") != 0;
+				booster.bought = PlayerPrefs.GetInt(abilityName + "_bought") != 0;
 				
 				// An unbought booster is deactivated by this shop; a bought one is released, as the
 				// skin loaded before may not have owned it.
@@ -268,9 +268,9 @@ public class AbilitiesShop : ShopPanel {
 	{
 		int skinLevelsBonus = baseUpgrade? skin.minValue : 0;
 		
-		foreach (var booster in upgradableAbilities) 
+		foreach (var upgradable in upgradableAbilities) 
 		{
-			PlayerPrefs.SetInt(AbilityName(booster, selectedSkin) + "_level", booster.ability.level - skinLevelsBonus);
+			PlayerPrefs.SetInt(AbilityName(upgradable, selectedSkin) + "_level", upgradable.ability.level - skinLevelsBonus);
 		}
 		
 		foreach (var booster in buyableAbilities) 
@@ -343,25 +343,25 @@ public class AbilitiesShop : ShopPanel {
 	
 	private void UpdateScreen () 
 	{
-		foreach (var baseAbility in upgradableAbilities) 
+		foreach (var upgradable in upgradableAbilities) 
 		{
-			Ability ability = baseAbility.ability;
+			Ability ability = upgradable.ability;
 			
-			baseAbility.bar.Fill = ability.level;
-			baseAbility.bar.MaxValue = baseUpgrade? skin.maxValue : baseAbility.levelsPrices.Length;
+			upgradable.bar.Fill = ability.level;
+			upgradable.bar.MaxValue = baseUpgrade? skin.maxValue : upgradable.levelsPrices.Length;
 			
 			// At the cap, the buy button and price are hidden. Otherwise the next level's price is
 			// shown.
-			if(ability.level >= (baseUpgrade? Mathf.Min(skin.maxValue, baseAbility.levelsPrices.Length) : baseAbility.levelsPrices.Length))
+			if(ability.level >= (baseUpgrade? Mathf.Min(skin.maxValue, upgradable.levelsPrices.Length) : upgradable.levelsPrices.Length))
 			{
-				baseAbility.buyButton.SetActive(false);
-				baseAbility.priceText.gameObject.SetActive(false);
+				upgradable.buyButton.SetActive(false);
+				upgradable.priceText.gameObject.SetActive(false);
 			}
 			else
 			{
-				baseAbility.buyButton.SetActive(true);
-				baseAbility.priceText.gameObject.SetActive(true);
-				baseAbility.priceText.text = baseAbility.levelsPrices[ability.level].ToString();
+				upgradable.buyButton.SetActive(true);
+				upgradable.priceText.gameObject.SetActive(true);
+				upgradable.priceText.text = upgradable.levelsPrices[ability.level].ToString();
 			}
 		}
 	}

@@ -41,7 +41,7 @@ public abstract class ActiveAbility : Ability
 
     public float overallDelay = 0.1f;
 
-    float clipLenth = -1f;
+    float soundsLength = -1f;
 
     public override void AbilityAwake()
     {
@@ -71,9 +71,9 @@ public abstract class ActiveAbility : Ability
 
         // A looping sound starts again only once the previous clip total and overallDelay have
         // passed after the last start.
-        if (playLoopedSounds && Time.time > lastSoundsTime + clipLenth + overallDelay)
+        if (playLoopedSounds && Time.time > lastSoundsTime + soundsLength + overallDelay)
         {
-            clipLenth = PlaySounds();
+            soundsLength = PlaySounds();
         }
     }
 

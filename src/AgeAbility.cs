@@ -97,10 +97,10 @@ public class AgeAbility : CustomizeAbillity {
                     ability.AddDeactivator (this);
                 }
             }
-            var renderers = this.GetAbilities<CustomizeMaterialAbility>();
+            var materialAbilities = this.GetAbilities<CustomizeMaterialAbility>();
             int renderCount = 0;
-            if (renderers.Count > 0) {
-                foreach (var ability in renderers) {
+            if (materialAbilities.Count > 0) {
+                foreach (var ability in materialAbilities) {
                     renderCount += ability.renderers.Length;
                     foreach (var renderer in ability.renderers) {
                         renderer.sharedMaterials = age.UniqueMaterials;
@@ -109,9 +109,9 @@ public class AgeAbility : CustomizeAbillity {
             }
             // Falls back to every mesh and skinned renderer on the animal when no
             // CustomizeMaterialAbility has renderers.
-            if (renderers.Count == 0 || renderCount == 0) {
-                var target = animal.GetComponentsInChildren<Renderer>().Where(o => o as MeshRenderer || o as SkinnedMeshRenderer);
-                foreach (var renderer in target) {
+            if (materialAbilities.Count == 0 || renderCount == 0) {
+                var allRenderers = animal.GetComponentsInChildren<Renderer>().Where(o => o as MeshRenderer || o as SkinnedMeshRenderer);
+                foreach (var renderer in allRenderers) {
                     renderer.sharedMaterials = age.UniqueMaterials;
                 }
             }

@@ -90,15 +90,15 @@ public class AllyAbility : PassiveAbility, IItemChecker {
             // Searches for a fight only when following the leader or the current target is dead.
             if (pathFindAbility.target == ally.transform || (targetAnimal != null && targetHealth != null && targetHealth.Value == 0)) {
                 var found = false;
-                var hit = Physics.SphereCastAll(animal.animalTransform.position,
+                var hits = Physics.SphereCastAll(animal.animalTransform.position,
                                             allyDefenseRadius,
                                             Vector3.up,
                                             allyDefenseRadius,
                                             allyDefenseMask);
                 // Every matching hit overrides the previous one, so the last active aggressive mob
                 // wins.
-                foreach (var collider in hit) {
-                    var otherAnimal = collider.collider.GetComponent<Animal>();
+                foreach (var hit in hits) {
+                    var otherAnimal = hit.collider.GetComponent<Animal>();
                     if (otherAnimal != null){
                         var agressive = otherAnimal.GetAbility<AgressiveAbility>();
                         var health = otherAnimal.GetAbility<Health>();

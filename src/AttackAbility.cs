@@ -23,7 +23,7 @@ public class AttackAbility : ActiveAbility {
 
     public PlayerTriggerCollider trigger;
 
-    private float attackStartTimer = -1;
+    private float attackStartTime = -1;
 
     private BaseMoveAbility moveAbility;
     private Endurance endurance;
@@ -48,11 +48,11 @@ public class AttackAbility : ActiveAbility {
 
     protected override void Update() {
         base.Update();
-        // attackStartTimer of -1 means no attack pending; damage lands attackDelay seconds after
+        // attackStartTime of -1 means no attack pending; damage lands attackDelay seconds after
         // Act.
-        if (attackStartTimer >= 0 && attackStartTimer + attackDelay <= Time.time) {
+        if (attackStartTime >= 0 && attackStartTime + attackDelay <= Time.time) {
             ActAttack();
-            attackStartTimer = -1;
+            attackStartTime = -1;
         }
     }
 
@@ -67,10 +67,10 @@ public class AttackAbility : ActiveAbility {
     /// spends endurance.
     /// </summary>
     public override void Act () {
-        if (attackStartTimer == -1)
+        if (attackStartTime == -1)
         {
             base.Act();
-            attackStartTimer = Time.time;
+            attackStartTime = Time.time;
             animal.animators.ForEach(animator => { animator.SetTrigger("attack"); });
         }
         moveAbility.delay = animationDuration;
@@ -85,11 +85,11 @@ public class AttackAbility : ActiveAbility {
             Attack ();
         }
         // Every valid hostile in the trigger is hit; singeAnimalPerAttack stops only after a kill.
-        foreach (var gameObject in trigger.collidedObjects) {
-            if (gameObject == null) {
+        foreach (var item in trigger.collidedObjects) {
+            if (item == null) {
                 continue;
             }
-            var otherAnimal = gameObject.GetComponent<Animal> ();
+            var otherAnimal = item.GetComponent<Animal> ();
             if (otherAnimal != null && animal.animalsToAttack.Contains(otherAnimal.side)) {
                 var otherHealth = otherAnimal.GetAbility<Health> ();
                 if (otherHealth != null) {

@@ -103,21 +103,21 @@ public abstract class BaseMoveAbility : PassiveAbility
         {
             // Turning harder than 0.3 lowers the forward blend by 0.3 before smoothing and adds it
             // back afterwards.
-            int limit = Mathf.Abs(moveDirection.x) > 0.3f ? 1 : 0;
+            int turningHard = Mathf.Abs(moveDirection.x) > 0.3f ? 1 : 0;
 
-            float targetValue = Mathf.Lerp(animator.GetFloat("moveForward") - 0.3f * limit, moveDirection.z, Time.deltaTime * 12f);
-            float tempValue = targetValue + 0.3f * limit;
-            tempValue += (isRunningFast ? 0.15f : 0);
+            float smoothed = Mathf.Lerp(animator.GetFloat("moveForward") - 0.3f * turningHard, moveDirection.z, Time.deltaTime * 12f);
+            float forward = smoothed + 0.3f * turningHard;
+            forward += (isRunningFast ? 0.15f : 0);
 
             // A dead zone of ±0.05 snaps to 0 so the idle state is reached exactly; any nonzero
             // value ends eating.
-            if (tempValue > -0.05f && tempValue < 0.05f)
-                tempValue = 0;
+            if (forward > -0.05f && forward < 0.05f)
+                forward = 0;
 
-            animator.SetFloat("moveForward", tempValue);
+            animator.SetFloat("moveForward", forward);
             animator.SetFloat("rotate", moveDirection.x);
 
-            if (tempValue != 0)
+            if (forward != 0)
                 animator.SetBool("eating", false);
         }
     }

@@ -112,8 +112,8 @@ public class CarAbility : PassiveAbility
         // runs animals over.
         if(Vector3.Dot(forward,other) < 0) return;
         
-        Animal animal = col.gameObject.GetComponent<Animal>(); // Получаем животное
-        if (animal != null) // Проверяем получилось
+        Animal hitAnimal = col.gameObject.GetComponent<Animal>(); // Получаем животное
+        if (hitAnimal != null) // Проверяем получилось
         {
             // After the first run-over the car unregisters, deactivates itself and freezes, so one
             // car hits one animal at most.
@@ -122,7 +122,7 @@ public class CarAbility : PassiveAbility
             this.animal.rb.constraints = RigidbodyConstraints.FreezeAll;
             if (this.animal.cc != null)
                 this.animal.cc.enabled = false;
-            Health health = animal.GetAbility<Health>(); // Пытаемся получить хп
+            Health health = hitAnimal.GetAbility<Health>(); // Пытаемся получить хп
             if (health != null) // Проверяем получилось
             {
                 health.ApplyDamage(this, "hit by car", 50, false, true);// Запускаем отнятие здоровья от хп

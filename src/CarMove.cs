@@ -25,8 +25,8 @@ public class CarMove : MoveAbility
                 // already stands on it, it moves on at once.
                 destination = CarsManager.Instance.GetClosestPoint(transform);
 
-                Vector3 distance = transform.position - destination.transform.position;
-                if (distance.magnitude < targetReachedOffset)
+                Vector3 offset = transform.position - destination.transform.position;
+                if (offset.magnitude < targetReachedOffset)
                 {
                     FindNextPoint();
                 }
@@ -219,8 +219,8 @@ public class CarMove : MoveAbility
 
         float distance = (point - p).magnitude;
 
-        float deltaT = Mathf.Clamp(1-distance, 0,1);
-        float factor = deltaT/magn;
+        float targetOffset = Mathf.Clamp(1-distance, 0,1);
+        float factor = targetOffset/magn;
         factor = Mathf.Clamp(factor+closest, 0,1);
 
         return (b-a)*factor+a;

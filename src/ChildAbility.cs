@@ -87,9 +87,9 @@ public class ChildAbility : PassiveAbility
 
         // The target is jittered by up to eatFoodRadius on X and Z, e.g. 0.5 gives a square one
         // unit wide around the spawn point.
-        float randomAngleX = Random.Range(-1,1f) * eatFoodRadius;
-        float randomAngleZ = Random.Range(-1,1f) * eatFoodRadius;
-        runTargetTransform.position = home.SpawnObjectsPosition + new Vector3(randomAngleX,0,randomAngleZ);
+        float offsetX = Random.Range(-1,1f) * eatFoodRadius;
+        float offsetZ = Random.Range(-1,1f) * eatFoodRadius;
+        runTargetTransform.position = home.SpawnObjectsPosition + new Vector3(offsetX,0,offsetZ);
         pathFindAbility.SetTarget(this,runTargetTransform);
     }
 }

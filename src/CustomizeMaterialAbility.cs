@@ -59,7 +59,7 @@ public class CustomizeMaterialAbility:CustomizeAbillity {
         Set();
     }
 
-    public void SetTempMaterial(Material material,LayerMask layer) {
+    public void SetTempMaterial(Material material,LayerMask layerMask) {
 
         var materials=new[]{material};
 
@@ -70,7 +70,7 @@ public class CustomizeMaterialAbility:CustomizeAbillity {
                 r.sharedMaterials=materials;
                 // Takes log base 2 of the mask, so it gives the right layer only for a mask with
                 // one bit set; for example mask 256 gives layer 8.
-                r.gameObject.layer=(int) Mathf.Log(layer,2); // convert LayerMask to layer
+                r.gameObject.layer=(int) Mathf.Log(layerMask,2); // convert LayerMask to layer
             }
         }
     }

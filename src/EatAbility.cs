@@ -117,10 +117,10 @@ public class EatAbility:ActiveAbility,IItemChecker {
         if (food!=null) {
             var otherAnimal=item.GetComponent<Animal>();
             if (otherAnimal!=null) {
-                var health=otherAnimal.GetAbility<Health>();
+                var otherHealth=otherAnimal.GetAbility<Health>();
                 // A living animal, or one on the same side, is skipped unless its side is Food;
                 // dead enemies can be eaten.
-                if (health!=null && health.Value>0 || otherAnimal.side==animal.side) {
+                if (otherHealth!=null && otherHealth.Value>0 || otherAnimal.side==animal.side) {
                     if (otherAnimal.side!=Animal.Side.Food) {
                         return; // may eat other animals, if they are dead, or enemy
                     }

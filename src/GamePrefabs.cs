@@ -40,7 +40,7 @@ public class GamePrefabs : MonoBehaviour
     /// <summary>
     /// Cached once, so the polling loop does not allocate a new wait object on every tick.
     /// </summary>
-    private YieldInstruction yi = new WaitForSeconds(0.5f);
+    private YieldInstruction checkDelay = new WaitForSeconds(0.5f);
 
     /// <summary>
     /// Spawning happens in Awake, so the objects exist before any Start runs.
@@ -69,7 +69,7 @@ public class GamePrefabs : MonoBehaviour
     {
         while (true)
         {
-            yield return yi;
+            yield return checkDelay;
 
             foreach (var item in items)
             {
@@ -138,7 +138,7 @@ public class GamePrefabs : MonoBehaviour
 
         private int checkIndex;
         private List<Spawned> spawned;
-        private List<Transform> usefulPoints;
+        private List<Transform> freePoints;
 
         public void Spawn()
         {
@@ -151,7 +151,7 @@ public class GamePrefabs : MonoBehaviour
             {
                 this.container = new GameObject(this.name).transform;
                 this.container.parent = GamePrefabs.Instance.transform;
-                this.usefulPoints = new List<Transform>(this.points);
+                this.freePoints = new List<Transform>(this.points);
                 this.spawned = new List<Spawned>();
             }
 
@@ -173,7 +173,7 @@ public class GamePrefabs : MonoBehaviour
                 // Picks spawnCount random free points; a null pick is skipped.
                 for (int i = 0; i < this.spawnCount; i++)
                 {
-                    var point = this.usefulPoints.RandomItem();
+                    var point = this.freePoints.RandomItem();
 
                     if (point == null)
                         continue;
@@ -199,7 +199,7 @@ public class GamePrefabs : MonoBehaviour
             this.spawned.Add(spawnData);
             // Taking the point out of the free list stops keepCount respawns from stacking two
             // objects on one point.
-            this.usefulPoints.Remove(point);
+            this.freePoints.Remove(point);
         }
 
         /// <summary>
@@ -252,13 +252,13 @@ public class GamePrefabs : MonoBehaviour
                 // freed.
                 if (this.keepCount)
                 {
-                    if (this.usefulPoints.Count > 0)
+                    if (this.freePoints.Count > 0)
                     {
-                        SpawnItem(this.usefulPoints.RandomItem());
+                        SpawnItem(this.freePoints.RandomItem());
                     }
                 }
 
-                this.usefulPoints.Add(this.spawned[this.checkIndex].point);
+                this.freePoints.Add(this.spawned[this.checkIndex].point);
                 this.spawned.RemoveAt(this.checkIndex);
                 // Steps back so the increment below lands on the entry that slid into the removed
                 // slot.

@@ -43,16 +43,16 @@ public class GetAllysAbility : ActiveAbility, IItemChecker
 	private void LoadAlly(int i)
 	{
 		string allyName = PlayerPrefs.GetString("ally_" + i + "_name");
-		var tempAnimal = InstantiateAlly(allyName);
+		var allyAnimal = InstantiateAlly(allyName);
 
-		tempAnimal.GetAbility<PathFindAbility>().canSearch = true;
-		AllyAbility ally = tempAnimal.GetAbility<AllyAbility>();
+		allyAnimal.GetAbility<PathFindAbility>().canSearch = true;
+		AllyAbility ally = allyAnimal.GetAbility<AllyAbility>();
 
 		// Saved as 1 when a child can still be made; 0 or a missing key means it cannot.
 		bool canMakeChild = PlayerPrefs.GetInt("ally_" + i + "_canMakeChild") != 0;
 		ally.iFuckedWithYou = !canMakeChild;
 
-		LoadCustomizes(i, tempAnimal);
+		LoadCustomizes(i, allyAnimal);
 
 		ally.SetAlly(animal);
 		allies.Add(ally);
@@ -71,9 +71,9 @@ public class GetAllysAbility : ActiveAbility, IItemChecker
 		                   animal.animalTransform.rotation);
 	}
 
-	private static void LoadCustomizes(int i, Animal tempAnimal)
+	private static void LoadCustomizes(int i, Animal allyAnimal)
 	{
-		var customizeAbilities = tempAnimal.GetAbilities<CustomizeAbillity>();
+		var customizeAbilities = allyAnimal.GetAbilities<CustomizeAbillity>();
 		foreach (var customize in customizeAbilities)
 		{
 			// -1 when this customization was never saved.
@@ -171,10 +171,10 @@ public class GetAllysAbility : ActiveAbility, IItemChecker
 			var ally = otherAnimal.GetAbility<AllyAbility>();
 			// Only active, not yet recruited allies of the same side that are alive become
 			// candidates.
-			var isAlly = ally != null && ally.active && !ally.isAlly;
+			var isCandidate = ally != null && ally.active && !ally.isAlly;
 			var health = otherAnimal.GetAbility<Health>();
 			var isAlive = health == null || health.Value > 0;
-			if (isAlly)
+			if (isCandidate)
 				if (isAlive)
 					AddActivator(ally);
 		}

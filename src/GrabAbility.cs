@@ -140,14 +140,14 @@ public class GrabAbility : ActiveAbility, IItemChecker
 		var f = Food.Check(item);
 		if (f != null)
 		{
-			var animalCheck = item.GetComponent<Animal>();
-			if (animalCheck != null)
+			var otherAnimal = item.GetComponent<Animal>();
+			if (otherAnimal != null)
 			{
-				var health = animalCheck.GetAbility<Health>();
+				var health = otherAnimal.GetAbility<Health>();
 				// Living animals or same-side ones are grabbable only when their side is Food.
-				if (health != null && health.Value > 0 || animalCheck.side == animal.side)
+				if (health != null && health.Value > 0 || otherAnimal.side == animal.side)
 				{
-					if (animalCheck.side != Animal.Side.Food)
+					if (otherAnimal.side != Animal.Side.Food)
 						return;
 				}
 			}

@@ -128,11 +128,11 @@ public class Health : StatAbility
         return false;
     }
 
-    void Die(string source)
+    void Die(string message)
     {
         if (Death != null)
         {
-            Death(this, source);
+            Death(this, message);
         }
 
         PlayDeathSounds();

@@ -12,7 +12,7 @@ public class LoadingManager : MonoBehaviour
     /// The ad result is ignored. Cloud sheets are written to file before the scene at build index 1
     /// loads.
     /// </summary>
-    private void OnAdsLoaded(bool check)
+    private void OnAdsLoaded(bool loaded)
     {
         GoogleSheetReader.WriteAllToFile();
         SceneManager.LoadScene(1);

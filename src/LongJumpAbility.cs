@@ -110,11 +110,11 @@ public class LongJumpAbility : PassiveAbility
         }
         else if (endurance == null || endurance.Value >= (fatique.currentFatigue * refreshTime))
         {
-            Vector3 addonSpeed;
+            Vector3 jumpDirection;
             // currentVector is a pitch in degrees: 0 goes straight forward and 90 straight up,
             // scaled by currentSpeed in local space.
-            addonSpeed = new Vector3(0, Mathf.Sin(vector.currentVector * Mathf.Deg2Rad), Mathf.Cos(vector.currentVector * Mathf.Deg2Rad));
-            jumpVector = addonSpeed * speed.currentSpeed;
+            jumpDirection = new Vector3(0, Mathf.Sin(vector.currentVector * Mathf.Deg2Rad), Mathf.Cos(vector.currentVector * Mathf.Deg2Rad));
+            jumpVector = jumpDirection * speed.currentSpeed;
 
             if (animal.cc != null)
             {

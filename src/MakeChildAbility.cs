@@ -118,10 +118,10 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
         Destroy(Instantiate(Prefabs.makeChildParticles, female.animal.animalTransform.position, Prefabs.makeChildParticles.transform.rotation), 5);
 
         // ждать окончания проигрывания анимации
-        var tempTimer = Time.time + 2;
+        var ritualEnd = Time.time + 2;
         // About 2 s for the ritual particles; the control buttons are then hidden while the screen
         // fades to black.
-        while (tempTimer > Time.time)
+        while (ritualEnd > Time.time)
             yield return null;
 
         // затемнение экрана
@@ -231,12 +231,12 @@ public class MakeChildAbility : ActiveAbility, IItemChecker
         childAbility.home = home;
 
         // задаём убыть сытости
-        var tempHunger = childAbility.GetAbility<Satiety>();
+        var childSatiety = childAbility.GetAbility<Satiety>();
         // A satiety regeneration of 0 is treated as unset and replaced by -1 per second.
-        if (tempHunger.baseRegeneration == 0)
+        if (childSatiety.baseRegeneration == 0)
         {
             Debug.Log("Убыль сытости ребенка заданa автоматически -1 / сек");
-            tempHunger.baseRegeneration = -1;
+            childSatiety.baseRegeneration = -1;
         }
 
         // задаём родителя

@@ -173,8 +173,8 @@ public class MapLegendController : MonoBehaviour
             newMapObject.objectType = pointType;
 
             SpriteRenderer newMarkSprite = newMapMark.GetComponentInChildren<SpriteRenderer>();
-            MeshRenderer newMarkImage = newMapMark.GetComponentInChildren<MeshRenderer>();
-            if ((newMarkSprite != null) || (newMarkImage != null))
+            MeshRenderer newMarkMesh = newMapMark.GetComponentInChildren<MeshRenderer>();
+            if ((newMarkSprite != null) || (newMarkMesh != null))
             {
                 if (currentMapPanel.mapMarks.Length > 0)
                 {
@@ -197,9 +197,9 @@ public class MapLegendController : MonoBehaviour
                                     newMarkSprite.color = currentMapPanel.mapMarks[pointCounter].pointColor;
                                 }
                             }
-                            else if (newMarkImage != null)
+                            else if (newMarkMesh != null)
                             {
-                                newMarkImage.material.color = currentMapPanel.mapMarks[pointCounter].pointColor;
+                                newMarkMesh.material.color = currentMapPanel.mapMarks[pointCounter].pointColor;
                             }
                             break;
                         }

@@ -201,8 +201,8 @@ public class MoveAbility : BaseMoveAbility
 
     public override void AnimalOnCollisionStay(Collision col)
 	{
-		var animal = col.collider.GetComponent<Animal>();
-		if (animal != null)
+		var otherAnimal = col.collider.GetComponent<Animal>();
+		if (otherAnimal != null)
 		{
 			// Only the first contact point per collision is kept.
 			animalsContacts.Add(col.contacts[0]);

@@ -8,7 +8,7 @@ using UnityEngine;
 public class MyDoor : MonoBehaviour
 {
 
-    float time;
+    float closeTimer;
     private float openProgress;
     private Quaternion originRotation;
     private Quaternion targetRotation;
@@ -19,8 +19,8 @@ public class MyDoor : MonoBehaviour
     private Vector3 rotationVector = Vector3.up;
     private Coroutine coroutine;
     private List<GameObject> objectsList = new List<GameObject>();
-    private bool isNowOpened;
-    private bool isNowClosed;
+    private bool isOpening;
+    private bool isClosing;
 
     private void Start()
     {
@@ -40,7 +40,7 @@ public class MyDoor : MonoBehaviour
         // swing.
         if (openProgress <= 0f)
         {
-            isNowOpened = true;
+            isOpening = true;
         }
 
     }
@@ -52,22 +52,22 @@ public class MyDoor : MonoBehaviour
 
     private void Update()
     {
-        if (isNowOpened)
+        if (isOpening)
         {
             // openSpeed is the seconds for a full swing; 0.1 reaches fully open in 0.1 s.
             openProgress += Time.deltaTime / openSpeed;
             if (openProgress >= 1f)
             {
-                isNowOpened = false;
-                time = openTime;
+                isOpening = false;
+                closeTimer = openTime;
             }
         }
-        else if (isNowClosed)
+        else if (isClosing)
         {
             openProgress -= Time.deltaTime / openSpeed;
             if (openProgress <= 0f)
             {
-                isNowClosed = false;
+                isClosing = false;
             }
         }
         // Slerp clamps t to 0–1, so overshooting progress never rotates past either end.
@@ -81,10 +81,10 @@ public class MyDoor : MonoBehaviour
         objectsList.RemoveAll(o => o == null || !o.activeInHierarchy);
         if (openProgress >= 1f && objectsList.Count <= 0)
         {
-            time -= Time.deltaTime;
-            if (time <= 0f)
+            closeTimer -= Time.deltaTime;
+            if (closeTimer <= 0f)
             {
-                isNowClosed = true;
+                isClosing = true;
             }
         }
     }

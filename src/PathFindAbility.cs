@@ -236,9 +236,9 @@ public class PathFindAbility : Ability
         {
             // Within 0.3 s of passing a waypoint, that spot is the start; otherwise the path's
             // start point.
-            Vector3 logPosition = Time.time - lastFoundWaypointTime < 0.3f ? lastFoundWaypointPosition : p.originalStartPoint;
+            Vector3 probePosition = Time.time - lastFoundWaypointTime < 0.3f ? lastFoundWaypointPosition : p.originalStartPoint;
             Vector3 sourcePosition = GetFeetPosition();
-            Vector3 dir = sourcePosition - logPosition;
+            Vector3 dir = sourcePosition - probePosition;
             float magn = dir.magnitude;
             // If both points match, magn is 0 and dir becomes NaN.
             dir /= magn;
@@ -248,8 +248,8 @@ public class PathFindAbility : Ability
 
             for (int i = 0; i <= steps; i++)
             {
-                CalculateVelocity(logPosition);
-                logPosition += dir;
+                CalculateVelocity(probePosition);
+                probePosition += dir;
             }
         }
     }
@@ -321,9 +321,9 @@ public class PathFindAbility : Ability
             if (currentWaypointIndex < vPath.Count - 1)
             {
                 //There is a "next path segment"
-                float dist = XZSqrMagnitude(vPath[currentWaypointIndex], currentPosition);
+                float sqrDist = XZSqrMagnitude(vPath[currentWaypointIndex], currentPosition);
                 // Waypoints are taken on the XZ plane only, so height does not delay progress.
-                if (dist < pickNextWaypointDist * pickNextWaypointDist)
+                if (sqrDist < pickNextWaypointDist * pickNextWaypointDist)
                 {
                     lastFoundWaypointPosition = currentPosition;
                     lastFoundWaypointTime = Time.time;
@@ -439,7 +439,7 @@ public class PathFindAbility : Ability
         return (b - a) * targetFactor + a;
     }
 
-    public void SetTagAvailability(string tag, bool canMove)
+    public void SetTagAvailability(string tag, bool traversable)
     { 
         int mask = seeker.traversableTags;
         string[] tagNames = AstarPath.FindTagNames();
@@ -455,7 +455,7 @@ public class PathFindAbility : Ability
         {
             // The tag's bit is set or cleared in the traversable mask, e.g. tag 3 is 1 << 3, i.e.
             // 8.
-            seeker.traversableTags = canMove
+            seeker.traversableTags = traversable
                 ? mask | 1 << tagIndex
                 : mask & ~(1 << tagIndex);
         }

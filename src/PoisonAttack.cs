@@ -74,8 +74,8 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
 
         if (effectPrefab != null)
         {
-            GameObject sound = Instantiate(effectPrefab, animal.transform.position, animal.transform.rotation);
-            AudioSource source = sound.GetComponent<AudioSource>();
+            GameObject effect = Instantiate(effectPrefab, animal.transform.position, animal.transform.rotation);
+            AudioSource source = effect.GetComponent<AudioSource>();
             if (source != null)
             {
                 source.volume = SoundManager.globalSoundsVolume;
@@ -83,7 +83,7 @@ public class PoisonAttack : ActiveAbility, IItemChecker {
                 // seconds.
                 source.PlayDelayed(1);
             }
-            Destroy(sound, 5);
+            Destroy(effect, 5);
         }
 
         animal.animators.ForEach(animator => animator.SetTrigger("poisonAttack"));

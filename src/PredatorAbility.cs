@@ -37,14 +37,14 @@ public class PredatorAbility : Ability, IItemChecker {
 
     public void CheckItem(GameObject item)
     {
-        Animal animal = item.GetComponentInChildren<Animal>(true);
-        if ((animal != null) && (animal.enabled) && (this.animal.animalsToAttack.Contains(animal.side)))
+        Animal otherAnimal = item.GetComponentInChildren<Animal>(true);
+        if ((otherAnimal != null) && (otherAnimal.enabled) && (this.animal.animalsToAttack.Contains(otherAnimal.side)))
         {
-            Health animalHealth = animal.GetAbility<Health>();
+            Health animalHealth = otherAnimal.GetAbility<Health>();
             if ((animalHealth != null) && (animalHealth.corpseType != FoodType.Uneatable))
             {
                 // Animals with CarAbility are never turned into food.
-                if (animal.GetAbility<CarAbility>() != null)
+                if (otherAnimal.GetAbility<CarAbility>() != null)
                 {
                     return;
                 }
@@ -68,15 +68,15 @@ public class PredatorAbility : Ability, IItemChecker {
 
     public void UncheckItem(GameObject item)
     {
-        Animal animal = item.GetComponentInChildren<Animal>(true);
+        Animal otherAnimal = item.GetComponentInChildren<Animal>(true);
         // This checks for any other side rather than animalsToAttack as in CheckItem, so the
         // unsubscribe condition differs from the subscribe one.
-        if ((animal != null) && (animal.enabled) && (animal.side != this.animal.side))
+        if ((otherAnimal != null) && (otherAnimal.enabled) && (otherAnimal.side != this.animal.side))
         {
-            Health animalHealth = animal.GetAbility<Health>();
+            Health animalHealth = otherAnimal.GetAbility<Health>();
             if (animalHealth != null)
             {
-                if (animal.GetAbility<CarAbility>() != null)
+                if (otherAnimal.GetAbility<CarAbility>() != null)
                 {
                     return;
                 }

@@ -59,17 +59,17 @@ public class RagdollLoader : MonoBehaviour
 
     public void PunchLoad(Vector3 explosionPosition, float explosionForce)
 	{
-		Transform trans = Load();
+		Transform hips = Load();
 
-        if (trans != null)
+        if (hips != null)
         {
-            Rigidbody rb = trans.GetComponent<Rigidbody>();
+            Rigidbody rb = hips.GetComponent<Rigidbody>();
 
             if (rb != null)
             {
                 // Sets the velocity directly instead of adding force. The hips move straight away
                 // from the point at a speed of explosionForce.
-                rb.velocity = (trans.position - explosionPosition).normalized * explosionForce;
+                rb.velocity = (hips.position - explosionPosition).normalized * explosionForce;
             }
         }
 	}

@@ -6,10 +6,10 @@ public class RandomChildEnabler : MonoBehaviour
     {
         // Random.Range with ints excludes the max, so exactly one child stays active; with no
         // children the loop does nothing.
-        int indexAll = Random.Range(0, transform.childCount);
+        int activeIndex = Random.Range(0, transform.childCount);
         for (int i = 0; i < transform.childCount; i++)
         {
-            transform.GetChild(i).gameObject.SetActive(i == indexAll);
+            transform.GetChild(i).gameObject.SetActive(i == activeIndex);
         }
     }
 }

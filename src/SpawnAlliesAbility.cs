@@ -75,15 +75,15 @@ public class SpawnAlliesAbility : ActiveAbility
                 for (int i = 0; i < spawner.spawnCount; i++)
                 {
                     var ally = Object.Instantiate(allyPrefab, spawner.transform.position, Quaternion.identity);
-                    var ab = ally.GetAbility<AllyAbility>();
-                    ab.SetAlly(animal);
+                    var allyAbility = ally.GetAbility<AllyAbility>();
+                    allyAbility.SetAlly(animal);
                     // Each ally counts against the pack limit as soon as it is instantiated.
                     sizeOfPackAbility.spawned++;
 
                     // Ally stats scale linearly with level. For example, base 100, bonus 20 and
                     // level 3 give 160 health.
-                    ab.GetAbility<Health>().maxValue = allyHealthAbility.baseHealth + allyHealthAbility.perLevelBonus * allyHealthAbility.level;
-                    ab.GetAbility<AttackAbility>().damage = allyAttackAbility.baseAttack + allyAttackAbility.perLevelBonus * allyAttackAbility.level;
+                    allyAbility.GetAbility<Health>().maxValue = allyHealthAbility.baseHealth + allyHealthAbility.perLevelBonus * allyHealthAbility.level;
+                    allyAbility.GetAbility<AttackAbility>().damage = allyAttackAbility.baseAttack + allyAttackAbility.perLevelBonus * allyAttackAbility.level;
                 }
                 Object.Destroy(spawner.gameObject);
             }

@@ -99,9 +99,9 @@ public class SwimAbility : BaseMoveAbility, IItemChecker {
 		currentSwimSpeed = Mathf.Lerp(currentSwimSpeed, moveSpeed * moveDirection.z, Time.deltaTime*4) ;
 
 		// currentSwimSpeed already includes moveSpeed. At moveSpeed 3 and full stick, it approaches 3.
-		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
-		Vector3 newMoveDirection2 = Vector3.up * (moveDirection.y) * moveSpeed;
-		Vector3 newMoveDirection = (newMoveDirection1 + newMoveDirection2) * speedMultiplier;
+		Vector3 forwardVelocity = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
+		Vector3 verticalVelocity = Vector3.up * (moveDirection.y) * moveSpeed;
+		Vector3 newMoveDirection = (forwardVelocity + verticalVelocity) * speedMultiplier;
 
 		animal.animalTransform.eulerAngles += Vector3.up * moveDirection.x * rotateSpeed * refreshTime;
 		

@@ -127,11 +127,11 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 			{
 				countMoves = true;
 
-				raycast = waterHits.Find (o => o.collider.gameObject.layer == waterLayer);
+				waterHit = waterHits.Find (o => o.collider.gameObject.layer == waterLayer);
 
 				// Swimming switches on only when the water surface plus offset is at or above the
 				// animal.
-				if (raycast.point.y + waterYOffset >= transform.position.y)
+				if (waterHit.point.y + waterYOffset >= transform.position.y)
 				{
 
 
@@ -140,14 +140,14 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 					// it leaves it, the switch happens; its release runs OnActivate once.
 					if (deactivators.Contains (changeMoveTypeAbility) && !(changeMoveTypeAbility.currentMove is SwimAbility))
 					{
-						waterObjects.Add (raycast.collider.gameObject);
+						waterObjects.Add (waterHit.collider.gameObject);
 
 						changeMoveTypeAbility.ChangeMoveType(this);
 					}
 
 					// Within waterYOffset of the surface, Move clamps tilt and limits upward
 					// velocity to keep the animal on top.
-					if(transform.position.y >= raycast.point.y - waterYOffset)
+					if(transform.position.y >= waterHit.point.y - waterYOffset)
 					{
 						countMoves = false;
 					}
@@ -173,10 +173,10 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 	{
 		currentSwimSpeed = Mathf.Lerp(currentSwimSpeed, moveSpeed * moveDirection.z, Time.deltaTime*4) ;
 		
-		Vector3 newMoveDirection1 = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
-		Vector3 newMoveDirection2 = Vector3.up * (moveDirection.y) * moveSpeed;
+		Vector3 forwardVelocity = animal.animalTransform.forward.XZ ().normalized * currentSwimSpeed;
+		Vector3 verticalVelocity = Vector3.up * (moveDirection.y) * moveSpeed;
 
-		totalVelocity = (newMoveDirection1 + newMoveDirection2)*speedMultiplier;
+		totalVelocity = (forwardVelocity + verticalVelocity)*speedMultiplier;
 		
 		animal.animalTransform.eulerAngles += Vector3.up * moveDirection.x * rotateSpeed * refreshTime;
 		
@@ -231,7 +231,7 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 
 	Vector3 totalVelocity;
 	Vector3 euler;
-	RaycastHit raycast;
+	RaycastHit waterHit;
 	
 	protected override void OnDeactivate(){
 		base.OnDeactivate();
@@ -284,11 +284,11 @@ public class SwimAkaSurfAbility : BaseMoveAbility{
 		{
 			// When vertical input exceeds 0.3, 0.3 is subtracted before blending and added back
 			// after.
-			float addictive = Mathf.Abs(moveDirection.y) > 0.3f? 0.3f : 0f;
+			float additive = Mathf.Abs(moveDirection.y) > 0.3f? 0.3f : 0f;
 			
-			float value = Mathf.Lerp(animator.GetFloat("moveForward") - addictive, moveDirection.z, Time.deltaTime * 12f);
+			float value = Mathf.Lerp(animator.GetFloat("moveForward") - additive, moveDirection.z, Time.deltaTime * 12f);
 			
-			value += addictive;
+			value += additive;
 			
 			// Values within ±0.05 snap to 0 so the animator settles on idle. Any motion clears
 			// eating.

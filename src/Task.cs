@@ -14,7 +14,7 @@ public class Task
     [SerializeField]
     public UnityEvent onComplete;
     public int neededProgress = 1;
-    int difficultyDelta = -1;
+    int baseNeededProgress = -1;
 
     public Task(TaskType _type, int _difficulty)
     {
@@ -87,12 +87,12 @@ public class Task
         {
             // The first scaled goal is kept as the base, so activating again gives 3 × 2 = 6 each
             // time, not 12.
-            if (difficultyDelta <= 0)
+            if (baseNeededProgress <= 0)
             {
-                difficultyDelta = neededProgress;
+                baseNeededProgress = neededProgress;
             }
             // A goal of 1 is never scaled by the saved difficulty.
-            neededProgress = PlayerPrefs.GetInt("difficulty", 1) * difficultyDelta;
+            neededProgress = PlayerPrefs.GetInt("difficulty", 1) * baseNeededProgress;
         }
         // Refreshes the progress display without counting anything.
         SetProgress(TaskType.None, 0);

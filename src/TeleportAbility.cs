@@ -26,15 +26,15 @@ public class TeleportAbility:PassiveAbility {
             // the target.
             var dist=animal.transform.position-target.position;
             if (dist.magnitude>maxDistance) {
-                var z=target.position;
+                var rayOrigin=target.position;
                 // A random horizontal direction scaled by teleportAccuracy, so the ally lands on a
                 // ring around the target rather than on top of it.
-                z+=Random.insideUnitSphere.XZ().normalized*teleportAccuracy;
-                z+=offset;
+                rayOrigin+=Random.insideUnitSphere.XZ().normalized*teleportAccuracy;
+                rayOrigin+=offset;
                 // Raise the ray origin one unit so the downward cast starts above the ground it
                 // should hit.
-                z+=Vector3.up; // +Y
-                var ray=new Ray(z,Vector3.down); // направленный вниз
+                rayOrigin+=Vector3.up; // +Y
+                var ray=new Ray(rayOrigin,Vector3.down); // направленный вниз
                 RaycastHit hit;
                 // If nothing is below the spot, the ally stays where it is and no path target is
                 // set.

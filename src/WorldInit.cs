@@ -30,7 +30,7 @@ public class WorldInit : MonoBehaviour
             {
                 Debug.Log("Запуск не с первой сцены. Загружается локальный файл баланса " + GameManager.balanceSheetId);
                 
-                BalanceBookReader.Instance.ReadBookFromFile(GameManager.balanceSheetId, (check)=>{});
+                BalanceBookReader.Instance.ReadBookFromFile(GameManager.balanceSheetId, (loaded)=>{});
             }
         }
         else

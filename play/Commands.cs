@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// <summary>One typed line is one touch: click NAME, slide NAME VALUE, stick X Z (move), look X Y (camera), wait SECONDS, screen, show NAME, quit.</summary>
 public static class Commands
 {
-    static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    static float ParseFloat(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     static T Find<T>(string name) where T : Component =>
         UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.name == name);
@@ -20,7 +20,7 @@ public static class Commands
         switch (w[0])
         {
             case "quit": return false;
-            case "wait": EngineHost.RunSeconds(F(w[1])); break;
+            case "wait": EngineHost.RunSeconds(ParseFloat(w[1])); break;
             case "click":
                 var b = Find<Button>(w[1]);
                 if (b == null) output.WriteLine("no button " + w[1] + " on the screen");
@@ -30,11 +30,11 @@ public static class Commands
             case "slide":
                 var s = Find<Slider>(w[1]);
                 if (s == null) output.WriteLine("no slider " + w[1] + " on the screen");
-                else s.value = F(w[2]);
+                else s.value = ParseFloat(w[2]);
                 break;
-            case "stick": Player.Instance.stick = new Vector2(F(w[1]), F(w[2])); break;
+            case "stick": Player.Instance.stick = new Vector2(ParseFloat(w[1]), ParseFloat(w[2])); break;
             case "look":
-                var x = F(w[1]); var y = F(w[2]);
+                var x = ParseFloat(w[1]); var y = ParseFloat(w[2]);
                 ControlsPanel.Instance.active = x != 0 || y != 0;
                 ControlsPanel.Instance.currentVector = new Vector3(x, y, 0);
                 break;

@@ -116,7 +116,7 @@ namespace UnityEngine
         static bool Inside(Vector3 p, Vector3 mn, Vector3 mx)
             => p.x > mn.x && p.x < mx.x && p.y > mn.y && p.y < mx.y && p.z > mn.z && p.z < mx.z;
 
-        static float C(Vector3 v, int a) => a == 0 ? v.x : a == 1 ? v.y : v.z;
+        static float AxisValue(Vector3 v, int a) => a == 0 ? v.x : a == 1 ? v.y : v.z;
 
         // Slab test. A ray that starts inside the box does not hit it (as Unity's casts).
         static bool RayBox(Vector3 o, Vector3 d, Vector3 mn, Vector3 mx, out float tNear, out Vector3 normal)
@@ -125,7 +125,7 @@ namespace UnityEngine
             float tFar = float.PositiveInfinity; int axis = -1;
             for (int a = 0; a < 3; a++)
             {
-                float oa = C(o, a), da = C(d, a), lo = C(mn, a), hi = C(mx, a);
+                float oa = AxisValue(o, a), da = AxisValue(d, a), lo = AxisValue(mn, a), hi = AxisValue(mx, a);
                 if (Mathf.Abs(da) < 1e-8f) { if (oa < lo || oa > hi) return false; continue; }
                 float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
                 if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
@@ -134,7 +134,7 @@ namespace UnityEngine
                 if (tNear > tFar) return false;
             }
             if (axis < 0 || tNear < 0) return false;
-            float sign = C(d, axis) > 0 ? -1 : 1;
+            float sign = AxisValue(d, axis) > 0 ? -1 : 1;
             normal = new Vector3(axis == 0 ? sign : 0, axis == 1 ? sign : 0, axis == 2 ? sign : 0);
             return true;
         }

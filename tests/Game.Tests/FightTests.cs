@@ -96,9 +96,9 @@ public class FightTests
     public void HurtPeacefulAnimalFleesToPointsOfItsArea()
     {
         StartWith();
-        var path = B(Deer).GetAbility<PathFindAbility>();
+        var pathFind = B(Deer).GetAbility<PathFindAbility>();
         Run.Do("click AttackButton", "wait 0.3");
-        Assert.Contains(path.target, BotManager.Instance.botAreas[0].targetPoints);
+        Assert.Contains(pathFind.target, BotManager.Instance.botAreas[0].targetPoints);
         Run.Do("wait 3");
         Assert.True(Vector3.Distance(B(Deer).transform.position, new Vector3(0, 0, 2)) > 1);
     }
@@ -109,23 +109,23 @@ public class FightTests
         StartWith();
         var deer = B(Deer);
         deer.GetAbility<PeacefulAbility>().AddDeactivator(deer); // no wandering of its own
-        var path = deer.GetAbility<PathFindAbility>();
+        var pathFind = deer.GetAbility<PathFindAbility>();
         int reached = 0;
-        path.onTargetReached += () => reached++;
+        pathFind.onTargetReached += () => reached++;
         var goal = BotManager.Instance.botAreas[0].targetPoints[0]; // (5, 0, 2)
-        path.SetTarget(deer, goal);
+        pathFind.SetTarget(deer, goal);
         Run.Do("wait 1");
-        Assert.Equal(goal.position.XZ(), path.path.vectorPath.Last().XZ());
+        Assert.Equal(goal.position.XZ(), pathFind.path.vectorPath.Last().XZ());
         Run.Do("wait 6");
         Assert.Equal(1, reached);
         Assert.True(Vector3.Distance(deer.transform.position, goal.position) < 0.5f);
         // Tags open and close by name; an unknown one is refused.
-        var seeker = path.GetComponent<Pathfinding.Seeker>();
-        path.SetTagAvailability("water", false);
+        var seeker = pathFind.GetComponent<Pathfinding.Seeker>();
+        pathFind.SetTagAvailability("water", false);
         Assert.Equal(0, seeker.traversableTags & 2);
-        path.SetTagAvailability("water", true);
+        pathFind.SetTagAvailability("water", true);
         Assert.Equal(2, seeker.traversableTags & 2);
-        path.SetTagAvailability("lava", false);
+        pathFind.SetTagAvailability("lava", false);
         Assert.Contains("lava", Run.Output.ToString());
         Assert.Equal(-1, seeker.traversableTags);
     }

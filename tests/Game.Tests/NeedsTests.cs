@@ -227,21 +227,21 @@ public class NeedsTests
         Run.Start();
         var heat = P<HeatVisionAbility>();
         var gray = Camera.main.GetComponent<Grayscale>();
-        var deer = Object.FindObjectsOfType<Bot>().First(b => b.name == "Deer(Clone)").GetComponentInChildren<Renderer>();
-        var skin = deer.sharedMaterial;
+        var deerRenderer = Object.FindObjectsOfType<Bot>().First(b => b.name == "Deer(Clone)").GetComponentInChildren<Renderer>();
+        var skin = deerRenderer.sharedMaterial;
         float volume = SoundManager.globalVolume;
         Run.Do("click HeatVisionOffButton");
         Assert.Equal(volume, SoundManager.globalVolume);
         Run.Do("click HeatVisionButton", "wait 2");
         Assert.True(gray.enabled);
         Assert.True(Vision().activeSelf);
-        Assert.Equal(heat.heatVisionMaterialNear, deer.sharedMaterial);
+        Assert.Equal(heat.heatVisionMaterialNear, deerRenderer.sharedMaterial);
         Assert.Equal(volume / 2, SoundManager.globalVolume);
         Assert.Contains("HeatVisionCharge fill 0.60", Run.Do("screen"));  // 3 of 5 seconds left
         Run.Do("wait 3.5");
         Assert.False(gray.enabled);
         Assert.False(Vision().activeSelf);
-        Assert.Equal(skin, deer.sharedMaterial);
+        Assert.Equal(skin, deerRenderer.sharedMaterial);
         Assert.Equal(volume, SoundManager.globalVolume);
         Run.Do("wait 4");
         Assert.Equal(1.125f, heat.Duration, 1);  // 0.25 per second for 4.5 s

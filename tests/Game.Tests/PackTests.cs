@@ -272,8 +272,8 @@ public class PackTests
         Assert.Equal(model.skins[model.selected].animators, wolf.animators);
 
         Run.Do("click ShopButton", "wait 0.1", "click SkinsTab", "wait 0.1", "click SkinButton1", "wait 0.1", "click CloseShopButton", "click GrowButton");
-        var skin = Player.Instance.GetAbility<CustomizeMaterialAbility>();
-        Assert.Equal(skin.skins[1].materials, skin.renderers[0].sharedMaterials);
+        var customize = Player.Instance.GetAbility<CustomizeMaterialAbility>();
+        Assert.Equal(customize.skins[1].materials, customize.renderers[0].sharedMaterials);
         Assert.Contains("skin=2", Run.Output.ToString().Split('\n').Last(l => l.Contains("animal.action 12")));
 
         UnityEngine.Random.InitState(3);
@@ -284,7 +284,7 @@ public class PackTests
         Assert.Equal(man.skins[1].materials, man.renderers[0].sharedMaterials);
 
         Run.Start(prefs: Prefs(("SelectedSkin", 7)));
-        skin = Player.Instance.GetAbility<CustomizeMaterialAbility>();
-        Assert.Equal((0, skin.skins[0].materials), (skin.selected, skin.renderers[0].sharedMaterials));
+        customize = Player.Instance.GetAbility<CustomizeMaterialAbility>();
+        Assert.Equal((0, customize.skins[0].materials), (customize.selected, customize.renderers[0].sharedMaterials));
     }
 }

@@ -162,17 +162,17 @@ public class WorldTests
         Assert.Contains(tree.GetComponent<Renderer>().sharedMaterial, tree.materials);
         Assert.Single(Children("Bushes"), t => t.gameObject.activeSelf);
         var water = Run.Find<WaterMaterialControl>("Water");
-        var shader = water.GetComponent<Renderer>().sharedMaterial;
+        var material = water.GetComponent<Renderer>().sharedMaterial;
         var depth = Camera.main.GetComponent<CameraDepthMode>();
         Assert.Contains(water, depth.requesters);
         water.SetRenderType("Simple");
         water.SetCullingType("OneSided");
-        Assert.Equal("CalmWater/Calm Water Simple [Single Sided]", shader.shader.name);
+        Assert.Equal("CalmWater/Calm Water Simple [Single Sided]", material.shader.name);
         Assert.DoesNotContain(water, depth.requesters);
         water.SetRenderType("Heavy");
         Assert.Contains(water, depth.requesters);
         Assert.ThrowsAny<ArgumentException>(() => water.SetRenderType("Ultra"));
-        Assert.Equal("CalmWater/Calm Water Heavy [Single Sided]", shader.shader.name);
+        Assert.Equal("CalmWater/Calm Water Heavy [Single Sided]", material.shader.name);
         water.gameObject.SetActive(false);
         Assert.DoesNotContain(water, depth.requesters);
     }
